@@ -1,0 +1,93 @@
+using AICameraClient.Localization;
+using System.Collections.Generic;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Controls.Primitives;
+
+namespace AICameraClient.AICameraReport.Filter
+{
+    /// <summary>
+    /// Interaction logic for ColorFilterView.xaml
+    /// </summary>
+    public partial class ColorFilterView : UserControl
+    {
+        Language LanguageInstance;
+        /// <summary>
+        /// Only buttons in this list count toward the two-colour limit, so every colour button must
+        /// be added here.
+        /// </summary>
+        private List<ToggleButton> lstBtn = new List<ToggleButton>();
+
+        public ColorFilterView()
+        {
+            InitializeComponent();
+            lstBtn.Add(btnBlack);
+            lstBtn.Add(btnGray);
+            lstBtn.Add(btnWhite);
+            lstBtn.Add(btnRed);
+            lstBtn.Add(btnOrange);
+            lstBtn.Add(btnYellow);
+            lstBtn.Add(btnGreen);
+            lstBtn.Add(btnBlue);
+            lstBtn.Add(btnPurple);
+
+            Init();
+            // This must be assigned before SetLanguage runs, because SetLanguage reads it.
+            LanguageInstance = Language.GetInstance();
+            SetLanguage();
+        }
+
+        public void SetLanguage()
+        {
+            btnBlack.ToolTip = LanguageInstance.GetText("IDS_CMS_COLOR_BLACK");
+            btnGray.ToolTip = LanguageInstance.GetText("IDS_CMS_COLOR_GRAY");
+            btnWhite.ToolTip = LanguageInstance.GetText("IDS_CMS_COLOR_WHITE");
+            btnRed.ToolTip = LanguageInstance.GetText("IDS_CMS_COLOR_RED");
+            btnOrange.ToolTip = LanguageInstance.GetText("IDS_CMS_COLOR_ORANGE");
+            btnYellow.ToolTip = LanguageInstance.GetText("IDS_CMS_COLOR_YELLOW");
+            btnGreen.ToolTip = LanguageInstance.GetText("IDS_CMS_COLOR_GREEN");
+            btnBlue.ToolTip = LanguageInstance.GetText("IDS_CMS_COLOR_BLUE");
+            btnPurple.ToolTip = LanguageInstance.GetText("IDS_CMS_COLOR_PURPLE");
+        }
+
+        /// <summary>
+        /// Setting IsChecked in code does not raise Click, so clearing the buttons here skips the
+        /// limit check.
+        /// </summary>
+        public void Init()
+        {
+            foreach (var b in lstBtn)
+            {
+                b.IsChecked = false;
+            }
+        }
+
+        /// <summary>
+        /// Click fires after the ToggleButton has already flipped its state, so the count includes
+        /// the button just pressed. A third selection pushes the count to 3 and is undone here.
+        /// Unchecking can never trip the limit.
+        /// </summary>
+        private void Btn_Click(object sender, RoutedEventArgs e)
+        {
+            var tbtn = sender as ToggleButton;
+            if (tbtn == null)
+                return;
+
+            var nCheck = 0;
+
+            foreach (var i in lstBtn)
+            {
+                if (i.IsChecked == true)
+                {
+                    nCheck++;
+                }
+            }
+
+            // At most two colours may be selected at once.
+            if (nCheck > 2)
+            {
+                tbtn.IsChecked = false;
+            }
+        }
+    }
+}
