@@ -11,5 +11,6 @@ namespace AICameraCommon
         public string UserId { get; set; }
         public string Password { get; set; }
         public UInt32 RtspPort { get; set; }
+        public string AuxCommands { get; set; }
     }
 }

@@ -21,6 +21,7 @@ namespace AICameraCommon.Network
         public string Ip { get; set; }                            // AI 카메라 Ip
         public string Url { get; set; }
         public List<AccountInfo> AccountInfoList { get; set; }
+        public ContentsFormat ContentsFormat { get; set; }
     }
 
     /// <summary>
@@ -37,5 +38,6 @@ namespace AICameraCommon.Network
         public CgiErrorType ErrorStatus { get; set; }                // 에러 타입
         public string Contents { get; set; }                             // CGI로 부터 리턴되어지는 값
         public AccountInfo AccountInfo { get; set; }                    // login에 성공했을 당시의 account를 돌려준다. 
+        public CgiRequest CgiRequest { get; set; }
     }
 }
