@@ -1,4 +1,4 @@
-using GenetecLogger;
+using AICameraCommon.Log;
 using System;
 
 namespace AICameraServer

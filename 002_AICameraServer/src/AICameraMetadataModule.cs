@@ -10,6 +10,7 @@ using System.Text;
 using System.Xml;
 using AICameraCommon.Models;
 using AICameraCommon.Network;
+using AICameraCommon.Log;
 using Genetec.Sdk;
 using Genetec.Sdk.Entities;
 using Newtonsoft.Json;
@@ -139,8 +140,8 @@ namespace AICameraServer
             {
                 string cleanedMetaLog = meta.Replace("\n", " ");
 
-                DebugLog.WriteLine("CheckMetadata: LoadXml exception " + e.ToString());
-                DebugLog.WriteLine("CheckMetadata LoadXml exception MetaLog : " + cleanedMetaLog);
+                GenetecLogger.WriteLine("CheckMetadata: LoadXml exception " + e.ToString());
+                GenetecLogger.WriteLine("CheckMetadata LoadXml exception MetaLog : " + cleanedMetaLog);
 
                 return false;
             }
@@ -158,7 +159,7 @@ namespace AICameraServer
             }
             catch (Exception e)
             {
-                DebugLog.WriteLine("CheckMetadata: init XmlNamespaceManager exception " + e.ToString());
+                GenetecLogger.WriteLine("CheckMetadata: init XmlNamespaceManager exception " + e.ToString());
 
                 return false;
             }
@@ -183,7 +184,7 @@ namespace AICameraServer
             }
             catch (Exception e)
             {
-                DebugLog.WriteLine("CheckMetadata: AddNamespace exception " + e.ToString());
+                GenetecLogger.WriteLine("CheckMetadata: AddNamespace exception " + e.ToString());
 
                 return false;
             }
@@ -239,7 +240,7 @@ namespace AICameraServer
             }
             catch (Exception e)
             {
-                DebugLog.WriteLine("ResizeBestshot exception " + e.ToString());
+                GenetecLogger.WriteLine("ResizeBestshot exception " + e.ToString());
                 return null;
             }
         }
@@ -290,7 +291,7 @@ namespace AICameraServer
                     {
                         // A bad ObjectId or timestamp stops processing for the rest of this
                         // frame's list, not just for this object.
-                        DebugLog.WriteLine("parseXmlObj : Attributes ObjectId exception " + e.ToString());
+                        GenetecLogger.WriteLine("parseXmlObj : Attributes ObjectId exception " + e.ToString());
                         return;
                     }
 
@@ -302,7 +303,7 @@ namespace AICameraServer
                     }
                     catch (Exception e)
                     {
-                        DebugLog.WriteLine("parseXmlObj : tt:Appearance/tt:Shape/tt:BoundingBox exception " + e.ToString());
+                        GenetecLogger.WriteLine("parseXmlObj : tt:Appearance/tt:Shape/tt:BoundingBox exception " + e.ToString());
                         return;
                     }
 
@@ -329,7 +330,7 @@ namespace AICameraServer
                     }
                     catch (Exception e)
                     {
-                        DebugLog.WriteLine("ParseMetadata : tt:Transformation/tt:Scale exception " + e.ToString());
+                        GenetecLogger.WriteLine("ParseMetadata : tt:Transformation/tt:Scale exception " + e.ToString());
                         return;
                     }
 
@@ -345,7 +346,7 @@ namespace AICameraServer
                     }
                     catch (Exception e)
                     {
-                        DebugLog.WriteLine("ParseMetadata : scaleNode Parse exception " + e.ToString());
+                        GenetecLogger.WriteLine("ParseMetadata : scaleNode Parse exception " + e.ToString());
                     }
 
 
@@ -356,7 +357,7 @@ namespace AICameraServer
                     }
                     catch (Exception e)
                     {
-                        DebugLog.WriteLine("ParseMetadata : tt:Transformation/tt:Translate exception " + e.ToString());
+                        GenetecLogger.WriteLine("ParseMetadata : tt:Transformation/tt:Translate exception " + e.ToString());
                         return;
                     }
 
@@ -372,7 +373,7 @@ namespace AICameraServer
                     }
                     catch (Exception e)
                     {
-                        DebugLog.WriteLine("ParseMetadata : transNode Parse exception " + e.ToString());
+                        GenetecLogger.WriteLine("ParseMetadata : transNode Parse exception " + e.ToString());
                     }
 
                     // The box is first moved into view space with the frame's Scale and then its
@@ -445,7 +446,7 @@ namespace AICameraServer
             }
             catch (Exception e)
             {
-                DebugLog.WriteLine("parseXmlObj : tt:Appearance/tt:Class/tt:Type exception " + e.ToString());
+                GenetecLogger.WriteLine("parseXmlObj : tt:Appearance/tt:Class/tt:Type exception " + e.ToString());
                 return;
             }
 
@@ -473,7 +474,7 @@ namespace AICameraServer
             }
             catch (Exception e)
             {
-                DebugLog.WriteLine("parseXmlObj : tt:Appearance exception " + e.ToString());
+                GenetecLogger.WriteLine("parseXmlObj : tt:Appearance exception " + e.ToString());
                 return;
             }
 
@@ -510,7 +511,7 @@ namespace AICameraServer
             }
             catch (Exception e)
             {
-                DebugLog.WriteLine("parseXmlObj : parseXmlObjInfo exception " + e.ToString());
+                GenetecLogger.WriteLine("parseXmlObj : parseXmlObjInfo exception " + e.ToString());
                 return;
             }
 
@@ -522,7 +523,7 @@ namespace AICameraServer
             }
             catch (Exception e)
             {
-                DebugLog.WriteLine("parseXmlObj : tt:Appearance/tt:ImageRef exception " + e.ToString());
+                GenetecLogger.WriteLine("parseXmlObj : tt:Appearance/tt:ImageRef exception " + e.ToString());
                 return;
             }
 
@@ -683,7 +684,7 @@ namespace AICameraServer
             {
                 if (strImgRef == "")
                 {
-                    DebugLog.WriteLine("strImgRef empty ");
+                    GenetecLogger.WriteLine("strImgRef empty ");
                     return DateTime.UtcNow;
                 }
 
@@ -707,7 +708,7 @@ namespace AICameraServer
             }
             catch (Exception e)
             {
-                DebugLog.WriteLine("GetUtcDateTime exception " + e.ToString());
+                GenetecLogger.WriteLine("GetUtcDateTime exception " + e.ToString());
                 // An image reference that cannot be parsed falls back to the current UTC time, so
                 // the event is still sent.
                 return DateTime.UtcNow;
@@ -1010,7 +1011,7 @@ namespace AICameraServer
         {
             lstFFMetaPath = new List<string>();
 
-            var jsonRead = File.ReadAllText(@"C:\Program Files (x86)\Security Center Plugins\GaldaRia.AICameraServer\RoadAISchema.json");
+            var jsonRead = File.ReadAllText(Path.Combine(Path.GetDirectoryName(typeof(AICameraMetadataModule).Assembly.Location), "RoadAISchema.json"));
             var jsonData = JsonConvert.DeserializeObject<clOpenApp>(jsonRead);
 
             if (jsonData.appName == "FF_RoadWatch")
@@ -1074,13 +1075,13 @@ namespace AICameraServer
         {
             if (IsAICamera(m_ipAddress, id, pw, out var aiCameraCheckModel) == false)
             {
-                DebugLog.WriteLine($"AICameraMetadataModule::CheckCameraType() {m_ipAddress} is not connected when IsAICamera");
+                GenetecLogger.WriteLine($"AICameraMetadataModule::CheckCameraType() {m_ipAddress} is not connected when IsAICamera");
                 return new CameraTypeGetResult { Success = false };
             }
 
             if (aiCameraCheckModel.IsAICamera == AiCameraType.No)
             {
-                DebugLog.WriteLine($"AICameraMetadataModule::CheckCameraType() {m_ipAddress} is not ai camera");
+                GenetecLogger.WriteLine($"AICameraMetadataModule::CheckCameraType() {m_ipAddress} is not ai camera");
                 return new CameraTypeGetResult { Success = true, CameraType = new CameraType { IsAICamera = AiCameraType.No } };
             }
 
@@ -1094,7 +1095,7 @@ namespace AICameraServer
 
             if (GetMetaImageType(m_ipAddress, id, pw, out var metaImageType) == false)
             {
-                DebugLog.WriteLine($"AICameraMetadataModule::CheckCameraType() {m_ipAddress} is not connected when GetMetaImageType");
+                GenetecLogger.WriteLine($"AICameraMetadataModule::CheckCameraType() {m_ipAddress} is not connected when GetMetaImageType");
                 return new CameraTypeGetResult { Success = false };
             }
 
@@ -1164,7 +1165,7 @@ namespace AICameraServer
             }
             catch (Exception e)
             {
-                DebugLog.WriteLine($"[IsAICamera] Get Camera Attributes exception : {e}{ipAddr}");
+                GenetecLogger.WriteLine($"[IsAICamera] Get Camera Attributes exception : {e}{ipAddr}");
                 return false;
             }
         }
@@ -1218,7 +1219,7 @@ namespace AICameraServer
             }
             catch (Exception e)
             {
-                DebugLog.WriteLine($"[CheckWiseAiStatus] exception : {e}");
+                GenetecLogger.WriteLine($"[CheckWiseAiStatus] exception : {e}");
             }
             return WiseAiStatus.NotInstalled;
         }
@@ -1255,7 +1256,7 @@ namespace AICameraServer
             }
             catch (Exception e)
             {
-                DebugLog.WriteLine($"[SupportDetectionShot] Get Camera Attributes exception : {e}{ipAddr}");
+                GenetecLogger.WriteLine($"[SupportDetectionShot] Get Camera Attributes exception : {e}{ipAddr}");
                 return false;
             }
         }

@@ -11,6 +11,7 @@ namespace AICameraServer
     using System.Xml;
     using AICameraClient;
     using AICameraCommon;
+    using AICameraCommon.Log;
     using AICameraServer.Persistence;
     using Genetec.Sdk.Entities;
     using Genetec.Sdk.Entities.Utilities;
@@ -124,7 +125,7 @@ namespace AICameraServer
 
                 if (root == null)
                 {
-                    DebugLog.WriteLine("[MetaRepo::CheckHasObjects] root is null");
+                    GenetecLogger.WriteLine("[MetaRepo::CheckHasObjects] root is null");
                     return false;
                 }
 
@@ -136,7 +137,7 @@ namespace AICameraServer
 
                 if (attrCollection == null)
                 {
-                    DebugLog.WriteLine("[MetaRepo::CheckHasObjects] attrCollection is null");
+                    GenetecLogger.WriteLine("[MetaRepo::CheckHasObjects] attrCollection is null");
                     return false;
                 }
 
@@ -150,7 +151,7 @@ namespace AICameraServer
                 catch (Exception ex2)
                 {
                     string exceptionError = $"{System.Reflection.MethodBase.GetCurrentMethod()}::{ex2}";
-                    DebugLog.WriteLine($"AddNamespace exception {exceptionError}");
+                    GenetecLogger.WriteLine($"AddNamespace exception {exceptionError}");
                     return false;
                 }
 
@@ -238,7 +239,7 @@ namespace AICameraServer
             }
             catch (Exception e)
             {
-                DebugLog.WriteLine($"{System.Reflection.MethodBase.GetCurrentMethod()}::{e}");
+                GenetecLogger.WriteLine($"{System.Reflection.MethodBase.GetCurrentMethod()}::{e}");
                 return false;
             }
 
@@ -257,7 +258,7 @@ namespace AICameraServer
             {
                 if (xmlObj.Attributes == null)
                 {
-                    DebugLog.WriteLine("[MetaRepo::CheckHasMetaImage] Attributes is null");
+                    GenetecLogger.WriteLine("[MetaRepo::CheckHasMetaImage] Attributes is null");
                     return false;
                 }
 
@@ -273,7 +274,7 @@ namespace AICameraServer
             }
             catch (Exception e)
             {
-                DebugLog.WriteLine($"{System.Reflection.MethodBase.GetCurrentMethod()}::{e}");
+                GenetecLogger.WriteLine($"{System.Reflection.MethodBase.GetCurrentMethod()}::{e}");
             }
 
             return false;
@@ -297,7 +298,7 @@ namespace AICameraServer
             }
             catch (Exception e)
             {
-                DebugLog.WriteLine("ParseMetadata : tt:Transformation/tt:Scale exception " + e.ToString());
+                GenetecLogger.WriteLine("ParseMetadata : tt:Transformation/tt:Scale exception " + e.ToString());
                 return null;
             }
 
@@ -321,7 +322,7 @@ namespace AICameraServer
             }
             catch (Exception e)
             {
-                DebugLog.WriteLine("ParseMetadata : scaleNode Parse exception " + e.ToString());
+                GenetecLogger.WriteLine("ParseMetadata : scaleNode Parse exception " + e.ToString());
             }
 
             XmlNode transNode = null;
@@ -332,7 +333,7 @@ namespace AICameraServer
             }
             catch (Exception e)
             {
-                DebugLog.WriteLine("ParseMetadata : tt:Transformation/tt:Translate exception " + e.ToString());
+                GenetecLogger.WriteLine("ParseMetadata : tt:Transformation/tt:Translate exception " + e.ToString());
                 return null;
             }
 
@@ -356,7 +357,7 @@ namespace AICameraServer
             }
             catch (Exception e)
             {
-                DebugLog.WriteLine("ParseMetadata : transNode Parse exception " + e.ToString());
+                GenetecLogger.WriteLine("ParseMetadata : transNode Parse exception " + e.ToString());
             }
 
             #endregion
@@ -374,13 +375,13 @@ namespace AICameraServer
 
                 if (appBoxNode == null)
                 {
-                    DebugLog.WriteLine($"parseXmlObj::SelectSingleNode tt:Appearance/tt:Shape/tt:BoundingBox return null");
+                    GenetecLogger.WriteLine($"parseXmlObj::SelectSingleNode tt:Appearance/tt:Shape/tt:BoundingBox return null");
                     return null;
                 }
             }
             catch (Exception e)
             {
-                DebugLog.WriteLine($"parseXmlObj : tt:Appearance/tt:Shape/tt:BoundingBox exception " + e.ToString());
+                GenetecLogger.WriteLine($"parseXmlObj : tt:Appearance/tt:Shape/tt:BoundingBox exception " + e.ToString());
                 return null;
             }
 
@@ -442,7 +443,7 @@ namespace AICameraServer
             }
             catch (Exception e)
             {
-                DebugLog.WriteLine($"parseXmlObj : tt:Appearance/tt:Shape/tt:ImageRefShape exception " + e.ToString());
+                GenetecLogger.WriteLine($"parseXmlObj : tt:Appearance/tt:Shape/tt:ImageRefShape exception " + e.ToString());
                 imgBoxNode = appBoxNode;
             }
 
@@ -639,7 +640,7 @@ namespace AICameraServer
                         MetaImageInfo metaImageInfo = null;
                         m_metaImageDictionary.TryRemove(metaImageKey, out metaImageInfo);
 
-                        DebugLog.WriteLine($@"[MetaImageRepo::DeleteOldImages] " + $"Remove old image Ip : {m_ipAddress}, Id : {metaImageKey.ObjectId}");
+                        GenetecLogger.WriteLine($@"[MetaImageRepo::DeleteOldImages] " + $"Remove old image Ip : {m_ipAddress}, Id : {metaImageKey.ObjectId}");
                     }
                 }
 
@@ -648,7 +649,7 @@ namespace AICameraServer
             }
             catch (Exception ex)
             {
-                DebugLog.WriteLine(ex.ToString());
+                GenetecLogger.WriteLine(ex.ToString());
             }
             finally
             {
@@ -935,10 +936,10 @@ namespace AICameraServer
 
         public void CloseRtsp()
         {
-            DebugLog.WriteLine($@"OscarSdkCore.CloseRtsp() Enter");
+            GenetecLogger.WriteLine($@"OscarSdkCore.CloseRtsp() Enter");
             m_ssmSdkWrapper.MediaClose(m_mediaId);
             m_ssmSdkWrapper.ReleaseMedia(m_mediaId);
-            DebugLog.WriteLine($@"OscarSdkCore.CloseRtsp() Leave");
+            GenetecLogger.WriteLine($@"OscarSdkCore.CloseRtsp() Leave");
         }
 
         /// <summary>
@@ -977,14 +978,14 @@ namespace AICameraServer
                     return;
                 }
 
-                DebugLog.WriteLine($@"OscarSdkCore.Reconnect():: Start reconnect");
+                GenetecLogger.WriteLine($@"OscarSdkCore.Reconnect():: Start reconnect");
 
                 m_ssmSdkWrapper.MediaClose(m_mediaId);
                 Connected = false;
 
                 OpenRtsp();
 
-                DebugLog.WriteLine($@"OscarSdkCore.Reconnect():: End reconnect");
+                GenetecLogger.WriteLine($@"OscarSdkCore.Reconnect():: End reconnect");
             });
         }
 
@@ -1008,26 +1009,26 @@ namespace AICameraServer
 
             if (!Enum.IsDefined(typeof(EventID), eventId))
             {
-                DebugLog.WriteLine($@"{traceHead}EventId not defined.");
+                GenetecLogger.WriteLine($@"{traceHead}EventId not defined.");
                 return;
             }
 
             switch ((EventID)eventId)
             {
                 case EventID.Connected:
-                    DebugLog.WriteLine($@"{traceHead}Connected");
+                    GenetecLogger.WriteLine($@"{traceHead}Connected");
                     Connected = true;
                     break;
                 case EventID.ConnectFailed:
-                    DebugLog.WriteLine($@"{traceHead}ConnectFailed");
+                    GenetecLogger.WriteLine($@"{traceHead}ConnectFailed");
                     Connected = false;
                     break;
                 case EventID.LoginFailed:
-                    DebugLog.WriteLine($@"{traceHead}LoginFailed");
+                    GenetecLogger.WriteLine($@"{traceHead}LoginFailed");
                     Connected = false;
                     break;
                 case EventID.Disconnected:
-                    DebugLog.WriteLine($@"{traceHead}Disconnected");
+                    GenetecLogger.WriteLine($@"{traceHead}Disconnected");
                     Connected = false;
                     break;
             }
@@ -1166,7 +1167,7 @@ namespace AICameraServer
             {
                 if (!m_idCoreMap.ContainsKey(mediaId))
                 {
-                    DebugLog.WriteLine(System.Reflection.MethodBase.GetCurrentMethod().Name + $@": key(${mediaId}) not found!");
+                    GenetecLogger.WriteLine(System.Reflection.MethodBase.GetCurrentMethod().Name + $@": key(${mediaId}) not found!");
                     return;
                 }
 

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using AICameraCommon.Log;
 
 namespace AICameraServer
 {
@@ -169,7 +170,7 @@ namespace AICameraServer
                             {
                                 
                                 m_notFoundDict.Remove(keyNotFound);
-                                DebugLog.WriteLine("[ImageNotFoundMetaRepo] Remove Meta as exceeding threshold " 
+                                GenetecLogger.WriteLine("[ImageNotFoundMetaRepo] Remove Meta as exceeding threshold " 
                                     + $"Ip : {m_ipAddress}, ObjectId : {keyNotFound.Key.ObjectId}");
                             }
                             else
@@ -210,7 +211,7 @@ namespace AICameraServer
             }
             catch(Exception exc)
             {
-                DebugLog.WriteLine(exc.ToString());
+                GenetecLogger.WriteLine(exc.ToString());
             }
             finally
             {
