@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using AICameraCommon;
+using AICameraCommon.Filters;
 using AICameraCommon.Log;
 using AICameraCommon.Utils;
 using AICameraServer.Persistence;
@@ -58,6 +59,21 @@ namespace AICameraServer
             m_timer = null;
             timer?.Stop();
             CloseModules();
+        }
+
+        /// <summary>
+        /// Answers the AI camera report from the stored events of the query's time range.
+        /// </summary>
+        protected override void OnQueryReceived(ReportQueryReceivedEventArgs e)
+        {
+            if (e.CustomReportId != Globals.AICameraReportGUID)
+            {
+                return;
+            }
+
+            var filter = (string.IsNullOrWhiteSpace(e.FilterData) ? null : SerializationHelper.DeserializeFromString<AICameraReportFilter>(e.FilterData))
+                ?? new AICameraReportFilter();
+            AICameraReportQuery.FillRows(e.Results, m_eventStore.Load(e.StartTimeUtc, e.EndTimeUtc), filter);
         }
 
         /// <summary>

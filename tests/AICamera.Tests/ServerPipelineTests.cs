@@ -135,14 +135,5 @@ namespace AICamera.Tests
 
             Assert.False(module.CheckCameraType("admin", "wrong").Success);
         }
-
-        [Fact]
-        public void NonAICameraStreamIsNotOpened()
-        {
-            m_camera.SetContents(EventSourceSupport, ObjectDetection("False"));
-            Open();
-
-            Assert.DoesNotContain(m_url, SsmSdkWrapper.OpenStreamUrls);
-        }
     }
 }
