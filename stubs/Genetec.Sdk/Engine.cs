@@ -73,6 +73,7 @@ namespace Genetec.Sdk
             ActionManager = new ActionManager(this);
             ReportManager = new ReportManager(this);
             RequestManager = new RequestManager();
+            AddEntity(new Entity(EntityType.SystemConfiguration, SdkGuids.SystemConfiguration, "System"));
         }
 
         public event EventHandler<LoggedOnEventArgs> LoggedOn;

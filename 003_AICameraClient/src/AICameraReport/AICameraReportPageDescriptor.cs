@@ -8,7 +8,6 @@ using AICameraClient.Helper;
 using AICameraCommon;
 
 using Genetec.Sdk;
-using Genetec.Sdk.Privileges.Model;
 using Genetec.Sdk.Workspace.Pages;
 using Genetec.Sdk.Workspace.Services;
 
@@ -22,6 +21,8 @@ namespace AICameraClient.AICameraReport
     /// </summary>
     public class AICameraReportPageDescriptor : PageDescriptor
     {
+        private IEngine m_sdk => Workspace.Sdk;
+
         public override string Name
         {
             get { return "Elmebex AI camera report"; }

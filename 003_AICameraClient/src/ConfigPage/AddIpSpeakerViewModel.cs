@@ -3,7 +3,7 @@ using AICameraClient.Helper;
 using AICameraClient.Model;
 using AICameraClient.Properties;
 using AICameraCommon;
-using AICameraCommon.Localization;
+using AICameraClient.Localization;
 using GalaSoft.MvvmLight.Command;
 using Genetec.Sdk;
 using System;

@@ -11,6 +11,7 @@ using AICameraClient.Localization;
 using AICameraClient.Helper;
 using AICameraClient.Dialogs;
 using AICameraCommon;
+using AICameraCommon.Log;
 using AICameraCommon.Network;
 using AICameraCommon.Utils;
 using Newtonsoft.Json;
@@ -24,7 +25,7 @@ using System.Net;
 using System.Windows;
 using GalaSoft.MvvmLight;
 using System.ComponentModel;
-using AICameraClient.Controls.EntityTree;
+using static AICameraClient.Controls.EntityTree;
 
 namespace AICameraClient.ConfigPage
 {
@@ -89,6 +90,12 @@ namespace AICameraClient.ConfigPage
             {
                 DataContext = this
             };
+        }
+
+        public override void Initialize(Genetec.Sdk.Workspace.Workspace workspace)
+        {
+            base.Initialize(workspace);
+            InitTree();
         }
 
         /// <summary>
@@ -597,7 +604,7 @@ namespace AICameraClient.ConfigPage
             var uiFound = uiFounds[uiFounds.Count - 1];
             if (cgiResponse.Success == false)
             {
-                DebugLog.WriteLine("Conection test failed " + cgiResponse.Ip + " 이유: " + cgiResponse.ErrorStatus.ToString());
+                GenetecLogger.WriteLine("Conection test failed " + cgiResponse.Ip + " 이유: " + cgiResponse.ErrorStatus.ToString());
                 if (ct.IsCancellationRequested)
                 {
                     return;

@@ -12,6 +12,7 @@ namespace AICameraClient.ContextualAction
     using System;
     using Genetec.Sdk.Entities.Utilities;
     using AICameraCommon;
+    using AICameraCommon.Log;
     using AICameraCommon.Network;
     using Model;
     using AICameraCommon.Utils;
@@ -47,7 +48,7 @@ namespace AICameraClient.ContextualAction
             // loaded, so Load is not attempted again.
             if (workspace.Sdk == null)
             {
-                DebugLog.WriteLine("AuxInfomationProvider::Load Sdk is null");
+                GenetecLogger.WriteLine("AuxInfomationProvider::Load Sdk is null");
                 return;
             }
             ((INotifyEntityInvalidated)workspace.Sdk).EntitiesInvalidated += Sdk_EntitiesInvalidated;
@@ -68,7 +69,7 @@ namespace AICameraClient.ContextualAction
             {
                 if (m_workspace.Sdk == null)
                 {
-                    DebugLog.WriteLine("AuxInfomationProvider::Unload Sdk is null");
+                    GenetecLogger.WriteLine("AuxInfomationProvider::Unload Sdk is null");
                     return;
                 }
                 ((INotifyEntityInvalidated)m_workspace.Sdk).EntitiesInvalidated -= Sdk_EntitiesInvalidated;
@@ -281,7 +282,7 @@ namespace AICameraClient.ContextualAction
             }
 
             //Get pluginRole from role list
-            Role pluginRole = roles.FirstOrDefault(x => x is Role && ((Role)x).Type == Genetec.Sdk.RoleType.SecurityCenterPlugin
+            Role pluginRole = roles.FirstOrDefault(x => x is Role && ((Role)x).Type == Genetec.Sdk.RoleType.Plugin
             && ((Role)x).SubType == Globals.AICameraPluginGuid) as Role;
 
             

@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using AICameraClient.Model;
-using AICameraCommon.Localization;
+using AICameraClient.Localization;
 
 namespace AICameraClient.ContextualAction
 {

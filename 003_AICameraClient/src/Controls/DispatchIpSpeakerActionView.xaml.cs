@@ -10,7 +10,6 @@ using System.Linq;
 
 using Genetec.Sdk.Diagnostics.Logging.Core;
 
-using Genetec.Sdk.Reporting;
 
 using System.Windows.Controls;
 
@@ -25,6 +24,7 @@ using Genetec.Sdk.Workspace.Components.CustomAction;
 using Genetec.Sdk.Workspace;
 
 using AICameraClient.Model;
+using AICameraCommon.Log;
 
 using System.Collections.ObjectModel;
 
@@ -162,9 +162,9 @@ namespace AICameraClient.Controls
         { get; set; } = new ObservableCollection<Guid>();
         private Guid m_preSelectedRecipient = Guid.Empty;
 
-        public string StrAudio { get; set; } = AICameraCommon.Localization.Language.GetInstance().GetText("IDS_CMS_AUDIO");
-        public string StrSoundSource { get; set; } = AICameraCommon.Localization.Language.GetInstance().GetText("IDS_CMS_SOUND_SOURCE");
-        public string StrTarget { get; set; } = AICameraCommon.Localization.Language.GetInstance().GetText("IDS_CMS_TARGET");
+        public string StrAudio { get; set; } = AICameraClient.Localization.Language.GetInstance().GetText("IDS_CMS_AUDIO");
+        public string StrSoundSource { get; set; } = AICameraClient.Localization.Language.GetInstance().GetText("IDS_CMS_SOUND_SOURCE");
+        public string StrTarget { get; set; } = AICameraClient.Localization.Language.GetInstance().GetText("IDS_CMS_TARGET");
 
         public Workspace Workspace { get; private set; }
         private System.Windows.Threading.Dispatcher m_dispatcher;
@@ -312,8 +312,8 @@ namespace AICameraClient.Controls
             if (SelectedIpSpeaker == null)
             {
                 var msg = "IpSpeaker with macaddress " + m_preSelectedIpSpeakerMacAddress + " no longer exists.";
-                DebugLog.WriteLine("Data does not exist : " + msg);
-                msg = AICameraCommon.Localization.Language.GetInstance().GetText("IDS_CMS_NO_IP_AUDIO");
+                GenetecLogger.WriteLine("Data does not exist : " + msg);
+                msg = AICameraClient.Localization.Language.GetInstance().GetText("IDS_CMS_NO_IP_AUDIO");
                 Workspace.Sdk.ActionManager.SendMessage(Workspace.Sdk.LoggedUser.Guid, msg, 10);
                 return;
             }
@@ -324,8 +324,8 @@ namespace AICameraClient.Controls
             if (SelectedSound == null)
             {
                 var msg = "Sound with Name " + m_preSelectedSound.Name + " no longer exists.";
-                DebugLog.WriteLine("Data does not exist : " + msg);
-                msg = AICameraCommon.Localization.Language.GetInstance().GetText("IDS_CMS_NO_SOURCE");
+                GenetecLogger.WriteLine("Data does not exist : " + msg);
+                msg = AICameraClient.Localization.Language.GetInstance().GetText("IDS_CMS_NO_SOURCE");
 
                 Workspace.Sdk.ActionManager.SendMessage(Workspace.Sdk.LoggedUser.Guid, msg, 10);
                 return;
@@ -335,8 +335,8 @@ namespace AICameraClient.Controls
             if (SelectedTarget == null)
             {
                 var msg = "Target with Name " + m_preSelectedTarget.Name + " no longer exists.";
-                DebugLog.WriteLine("Data does not exist : " + msg);
-                msg = AICameraCommon.Localization.Language.GetInstance().GetText("IDS_CMS_NO_TARGET");
+                GenetecLogger.WriteLine("Data does not exist : " + msg);
+                msg = AICameraClient.Localization.Language.GetInstance().GetText("IDS_CMS_NO_TARGET");
 
                 Workspace.Sdk.ActionManager.SendMessage(Workspace.Sdk.LoggedUser.Guid, msg, 10);
                 return;

@@ -1085,7 +1085,7 @@ namespace AICameraClient.Controls
             /// </summary>
             private static readonly string s_appName = Assembly.GetExecutingAssembly() != null ? Assembly.GetExecutingAssembly().FullName : "AICameraClient";
             private static readonly ImageSource s_warning = new BitmapImage(new Uri("pack://application:,,,/" + s_appName + ";component/Image/HTWListWarning.png"));
-            private static readonly string s_disconnectedTooltipMessage = AICameraCommon.Localization.Language.GetInstance().GetText("IDS_CMS_DISCONNECTED");
+            private static readonly string s_disconnectedTooltipMessage = AICameraClient.Localization.Language.GetInstance().GetText("IDS_CMS_DISCONNECTED");
             #endregion
 
             #region Properties changed callbacks

@@ -10,9 +10,7 @@ using System.Windows.Controls.Primitives;
 using GalaSoft.MvvmLight;
 using GalaSoft.MvvmLight.Command;
 using GalaSoft.MvvmLight.Messaging;
-using SDKHelper.Base;
 using Genetec.Sdk.Workspace.Services;
-using Genetec.Sdk.Workspace.Tasks;
 using Genetec.Sdk;
 
 namespace AICameraClient.Controls

@@ -8,7 +8,7 @@ using System.Windows.Controls;
 using System.Windows.Data;
 using System.Windows.Input;
 using AICameraCommon;
-using Genetec.Sdk.Workspace.Toolbox;
+using AICameraCommon.Log;
 using AICameraClient.Helper;
 using Genetec.Sdk.Entities;
 using Genetec.Sdk;
@@ -161,7 +161,7 @@ namespace AICameraClient.Controls
             {
                 return;
             }
-            DebugLog.WriteLine("LoadTree-IpSpeakerTree Start");
+            GenetecLogger.WriteLine("LoadTree-IpSpeakerTree Start");
 
             // 1. Obtain pluginConfig for local ExternalDeviceInfo list.
             m_pluginConfig = pluginConfig;
@@ -196,11 +196,11 @@ namespace AICameraClient.Controls
             }
             catch (Exception ex)
             {
-                DebugLog.WriteLine($"LoadTree-IpSpeakerTree::Exception {ex}");
+                GenetecLogger.WriteLine($"LoadTree-IpSpeakerTree::Exception {ex}");
             }
             finally
             {
-                DebugLog.WriteLine("LoadTree-IpSpeakerTree End");
+                GenetecLogger.WriteLine("LoadTree-IpSpeakerTree End");
             }
         }
 
@@ -247,7 +247,7 @@ namespace AICameraClient.Controls
             }
             catch (Exception ex)
             {
-                DebugLog.WriteLine($"EntityTree::BuildRootEntityItem exception {ex}");
+                GenetecLogger.WriteLine($"EntityTree::BuildRootEntityItem exception {ex}");
             }
 
             return node;
@@ -498,7 +498,7 @@ namespace AICameraClient.Controls
                     // 2. Check x,y device inof non-null.
                     if (xDevInfo == null || yDevInfo == null)
                     {
-                        DebugLog.WriteLine("Compare::x or y are null");
+                        GenetecLogger.WriteLine("Compare::x or y are null");
                         return 0;
                     }
 

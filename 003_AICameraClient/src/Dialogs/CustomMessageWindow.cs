@@ -9,7 +9,7 @@ namespace AICameraClient.Dialogs
     /// <summary>
     /// A modal message dialog with up to three labelled buttons and an optional exception.
     /// </summary>
-    public class CustomMessageWindow : CustomWindow
+    public class CustomMessageWindow : RenlaRel.CustomWindow
     {
         static CustomMessageWindow()
         {
@@ -104,7 +104,7 @@ namespace AICameraClient.Dialogs
             return ShowWindow(mainMessage, informativeMessage, messageType);
         }
 
-        public static EWindowResult Show(string mainMessage, string informativeMessage, EMessageType messageType, string actionLabel, string cancelLabel, string alternateLabel)
+        public static EWindowResult Show(string mainMessage, string informativeMessage, EMessageType messageType, string actionLabel, string cancelLabel = null, string alternateLabel = null)
         {
             return ShowWindow(mainMessage, informativeMessage, messageType, actionLabel, cancelLabel, alternateLabel);
         }

@@ -1,11 +1,12 @@
 using AICameraClient.Dialogs;
 using AICameraClient.Model;
 using AICameraCommon;
+using AICameraCommon.Log;
 using System;
 using System.Collections.Generic;
 using System.Threading;
 using System.Threading.Tasks;
-using AICameraCommon.Localization;
+using AICameraClient.Localization;
 using AICameraCommon.Models;
 using AICameraCommon.Network;
 using Newtonsoft.Json;
@@ -149,7 +150,7 @@ namespace AICameraClient.Helper
                 // reporting.
                 if (!cgiResponse.Success)
                 {
-                    DebugLog.WriteLine($"Conection test failed {cgiResponse.Ip}" +
+                    GenetecLogger.WriteLine($"Conection test failed {cgiResponse.Ip}" +
                                        $" 이유: {cgiResponse.ErrorStatus}");
                     if (ct.IsCancellationRequested)
                         return null;

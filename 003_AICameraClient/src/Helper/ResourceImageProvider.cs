@@ -37,6 +37,12 @@ namespace AICameraClient.Helper
         public static readonly ImageSource WarningLargeImage =
             new BitmapImage(new Uri(GetResourceString("Image/Warning.png", null, true)));
 
+        public static readonly ImageSource FaviconImage =
+            new BitmapImage(new Uri(GetResourceString("Image/Favicon.png", null, true)));
+
+        public static readonly ImageSource UnitVideoImage =
+            new BitmapImage(new Uri(GetResourceString("Image/UnitVideo.png", null, true)));
+
         /// <summary>
         /// Returns a formatted URL (or part of an URL) arguments to access an embedded resource.
         /// </summary>

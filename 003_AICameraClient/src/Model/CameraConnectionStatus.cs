@@ -9,6 +9,8 @@ namespace AICameraClient.Model
         Succeeded,
         Disconnected,
         Failed,
-        Registered
+        Registered,
+        AnotherServerLaunching,
+        AnotherServerCommunicationError
     }
 }

@@ -47,4 +47,12 @@ namespace AICameraClient.Properties
         /// </summary>
         UpdatedContent = 0x6
     }
+
+    /// <summary>
+    /// Marks a method that raises PropertyChanged for the property named by its argument.
+    /// </summary>
+    [AttributeUsage(AttributeTargets.Method)]
+    public sealed class NotifyPropertyChangedInvocatorAttribute : Attribute
+    {
+    }
 }

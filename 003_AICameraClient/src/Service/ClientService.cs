@@ -10,7 +10,6 @@ using Genetec.Sdk.Workspace;
 using Genetec.Sdk.Workspace.Services;
 using System.Collections.Generic;
 using System.Linq;
-using SDKHelper;
 
 namespace AICameraClient.Service
 {

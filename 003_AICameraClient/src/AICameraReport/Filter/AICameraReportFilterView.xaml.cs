@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 
@@ -10,6 +11,7 @@ using AICameraCommon;
 
 using Genetec.Sdk;
 using Genetec.Sdk.Entities;
+using Genetec.Sdk.Entities.Utilities;
 
 using Colors = AICameraClient.AICameraCommonLib.Colors;
 
@@ -33,7 +35,7 @@ namespace AICameraClient.AICameraReport.Filter
 
             DataContext = aicameraReportFilterViewModel;
 
-            LanguageInstance = Language.GetInstance();
+            LanguageInstance = AICameraClient.Localization.Language.GetInstance();
 
             SetLanguage();
 
@@ -54,6 +56,7 @@ namespace AICameraClient.AICameraReport.Filter
             // view model.
             m_tree.Initialize(((AICameraReportFilterViewModel)DataContext).SdkEngine);
             m_tree.LoadTree(GetPluginConfig());
+            ShowCheckedCameras();
 
             // Subscription happens on load and is undone on unload, so the engine does not keep a
             // handler for an unloaded view.
@@ -97,6 +100,45 @@ namespace AICameraClient.AICameraReport.Filter
             return retVal;
         }
 
+        private AICameraReportFilterViewModel ViewModel => (AICameraReportFilterViewModel)DataContext;
+
+        /// <summary>
+        /// Checks the tree's cameras that the filter lists, as when a saved filter is shown again.
+        /// </summary>
+        private void ShowCheckedCameras()
+        {
+            foreach (var cameraGuid in ViewModel.LstCameraGuid ?? new System.Collections.Generic.List<Guid>())
+            {
+                m_tree.GetItem(cameraGuid).ForEach(item => item.IsChecked = true);
+            }
+        }
+
+        private void M_tree_ItemCheckedChanged(object sender, EventArgs e)
+        {
+            ViewModel.LstCameraGuid = m_tree.CheckedItems.Where(g => g != SdkGuids.SystemConfiguration).ToList();
+        }
+
+        /// <summary>
+        /// Selects the class chosen in the popup: 0 person, 1 face, 2 vehicle, 3 licence plate, 4 group.
+        /// </summary>
+        private void BtnSelectClass_Click(object sender, RoutedEventArgs e)
+        {
+            var popup = new SelectClassPopup { Owner = Window.GetWindow(this) };
+            popup.ShowDialog();
+            new[] { rdoPerson, rdoFace, rdoVehicle, rdoLicensePlate, rdoFFGroup }[popup.numSelectedMenu].IsChecked = true;
+        }
+
+        private void BtnAreaSetting_Click(object sender, RoutedEventArgs e)
+        {
+            var filter = ViewModel.AICameraReportFilter;
+            var popup = new AreaSettingPopup(ViewModel.SdkEngine) { Owner = Window.GetWindow(this) };
+            popup.SetDicHitmap(filter.lstCamGuidForHitmap, filter.lstHitmap);
+            if (popup.ShowDialog() == true)
+            {
+                ViewModel.SetHitmaps(popup.dicHitmap);
+            }
+        }
+
         private void SubscribeSdk()
         {
             ((AICameraReportFilterViewModel)DataContext).SdkEngine.EntitiesInvalidated += SdkEngine_EntitiesInvalidated;
@@ -138,6 +180,8 @@ namespace AICameraClient.AICameraReport.Filter
             lblFace.Content = LanguageInstance.GetText("IDS_CMS_FACE");
             lblVehicle.Content = LanguageInstance.GetText("IDS_CMS_VEHICLE");
             lblLicensePlate.Content = LanguageInstance.GetText("IDS_CMS_LICENSE_PLATE");
+            lblFFGroup.Content = LanguageInstance.GetText("IDS_CMS_ROAD_AI");
+            btnSelectClass.Content = LanguageInstance.GetText("IDS_CMS_SELECT_CLASS");
 
             grpPersonGender.Header = LanguageInstance.GetText("IDS_CMS_GENDER");
             chkPersonMale.Content = LanguageInstance.GetText("IDS_CMS_MALE");

@@ -49,6 +49,7 @@ namespace AICameraClient.AICameraReport.Filter
             m_tree.EntityFilter = new List<EntityType> { EntityType.Camera, EntityType.CameraSequence, EntityType.Area };
             m_tree.Initialize(m_sdkEngine);
             m_tree.LoadTree(GetPluginConfig());
+            m_tree.SelectedItemChanged += M_tree_SelectedItemChanged;
 
             // The cells are added to the canvas before the drag rectangle, so the yellow outline
             // is drawn on top of them.
@@ -74,7 +75,7 @@ namespace AICameraClient.AICameraReport.Filter
                 if (role == null) continue;
                 // Only the general plugin role with this plugin's subtype counts. If several
                 // match, the last one wins. An empty configuration falls back to the defaults.
-                if (role.Type != RoleType.GeneralPluginRole || role.SubType != Globals.AICameraPluginGuid) continue;
+                if (role.Type != RoleType.Plugin || role.SubType != Globals.AICameraPluginGuid) continue;
                 aICameraConfig = string.IsNullOrWhiteSpace(role.SpecificConfiguration) ? PluginConfig.GetDefaultConfig() :
                     SerializationHelper.DeserializeFromString<PluginConfig>(role.SpecificConfiguration);
             }

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
+using Colors = AICameraClient.AICameraCommonLib.Colors;
 
 namespace AICameraClient.AICameraReport.Filter
 {
@@ -17,6 +18,18 @@ namespace AICameraClient.AICameraReport.Filter
         /// be added here.
         /// </summary>
         private List<ToggleButton> lstBtn = new List<ToggleButton>();
+
+        /// <summary>
+        /// The checked colours as a filter mask: the bit of each button's colour by Colors.
+        /// </summary>
+        public static readonly DependencyProperty ColorMaskProperty = DependencyProperty.Register("ColorMask", typeof(ulong), typeof(ColorFilterView),
+            new FrameworkPropertyMetadata(0UL, (d, e) => ((ColorFilterView)d).ShowMask((ulong)e.NewValue)) { BindsTwoWayByDefault = true });
+
+        public ulong ColorMask
+        {
+            get => (ulong)GetValue(ColorMaskProperty);
+            set => SetValue(ColorMaskProperty, value);
+        }
 
         public ColorFilterView()
         {
@@ -33,7 +46,7 @@ namespace AICameraClient.AICameraReport.Filter
 
             Init();
             // This must be assigned before SetLanguage runs, because SetLanguage reads it.
-            LanguageInstance = Language.GetInstance();
+            LanguageInstance = AICameraClient.Localization.Language.GetInstance();
             SetLanguage();
         }
 
@@ -87,6 +100,21 @@ namespace AICameraClient.AICameraReport.Filter
             if (nCheck > 2)
             {
                 tbtn.IsChecked = false;
+            }
+
+            ulong mask = 0;
+            for (int i = 0; i < lstBtn.Count; i++)
+            {
+                mask |= lstBtn[i].IsChecked == true ? Colors.ToMaskBit((ulong)i + 1) : 0;
+            }
+            ColorMask = mask;
+        }
+
+        private void ShowMask(ulong mask)
+        {
+            for (int i = 0; i < lstBtn.Count; i++)
+            {
+                lstBtn[i].IsChecked = (mask & Colors.ToMaskBit((ulong)i + 1)) != 0;
             }
         }
     }

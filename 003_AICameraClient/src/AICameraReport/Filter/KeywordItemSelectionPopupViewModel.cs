@@ -21,7 +21,7 @@ namespace AICameraClient.AICameraReport.Filter
         {
             Keyword = "";
             IsViewOnlyManufacturer = false;
-            StrViewManufacturerOnly = AText.GetInstance().GetText("IIDS_CMS_VIEW_MANUFACTURER");
+            StrViewManufacturerOnly = AText.GetInstance().GetText("IDS_CMS_VIEW_MANUFACTURER");
         }
 
         string strViewManufacturerOnly;

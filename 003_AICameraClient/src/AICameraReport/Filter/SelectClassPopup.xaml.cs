@@ -22,6 +22,7 @@ namespace AICameraClient.AICameraReport.Filter
             btnFace.Content = Language.GetText("IDS_CMS_FACE");
             btnVehicle.Content = Language.GetText("IDS_CMS_VEHICLE");
             btnLicensePlate.Content = Language.GetText("IDS_CMS_LICENSE_PLATE");
+            btnFFGroup.Content = Language.GetText("IDS_CMS_ROAD_AI");
         }
 
         /// <summary>
