@@ -130,7 +130,7 @@ namespace AICameraClient.ConfigPage
         {
             if (InputUserName == string.Empty || !uint.TryParse(InputRtspPort, out var rtspPort))
             {
-                CustomMessageWindow.Show(StrEmptyUserName, string.Empty, EMessageType.Information);
+                ShowMessage(StrEmptyUserName);
                 return;
             }
 
@@ -171,6 +171,11 @@ namespace AICameraClient.ConfigPage
                 m_runningTests--;
                 OnPropertyChanged(nameof(CanClose));
             }
+        }
+
+        private static void ShowMessage(string message)
+        {
+            CustomMessageWindow.Show(message, string.Empty, EMessageType.Information);
         }
 
         /// <summary>

@@ -5,7 +5,7 @@ namespace AICameraClient.Localization
 {
     /// <summary>
     /// The client's texts by id, read from the English string table shipped in this assembly
-    /// (Localization/Strings.en.txt, one "ID=text" per line). An id with no text gives "NO TEXT".
+    /// (Localization/English.txt, one "ID=text" per line). An id with no text gives "NO TEXT".
     /// </summary>
     public class Language
     {
@@ -15,7 +15,7 @@ namespace AICameraClient.Localization
 
         private Language()
         {
-            using (var stream = typeof(Language).Assembly.GetManifestResourceStream("AICameraClient.Localization.Strings.en.txt"))
+            using (var stream = typeof(Language).Assembly.GetManifestResourceStream("AICameraClient.Localization.English.txt"))
             using (var reader = new StreamReader(stream))
             {
                 string line;
