@@ -19,6 +19,12 @@ namespace AICameraClient.Controls
 {
     public abstract class GenetecTree : Control, IDisposable
     {
+        static GenetecTree()
+        {
+            // Every tree takes its template from the GenetecTree style of Themes/Generic.xaml.
+            DefaultStyleKeyProperty.OverrideMetadata(typeof(GenetecTree), new FrameworkPropertyMetadata(typeof(GenetecTree)));
+        }
+
         public event RoutedPropertyChangedEventHandler<object> SelectedItemsChanged
         {
             add { AddHandler(SelectedItemsChangedEvent, value); }
