@@ -109,8 +109,8 @@ namespace Genetec.Sdk.Workspace.Components.CustomAction
     }
 
     /// <summary>
-    /// The view that edits one custom action: the host keeps what Serialize gives and hands it back
-    /// to Deserialize, and sends the action to the Recipients.
+    /// The view that edits one custom action: the host saves and loads the action through
+    /// SaveAction and LoadAction, and sends it to the Recipients.
     /// </summary>
     public abstract class CustomActionView : UserControl, IDisposable
     {
@@ -121,6 +121,12 @@ namespace Genetec.Sdk.Workspace.Components.CustomAction
         {
             Workspace = workspace;
         }
+
+        /// <summary>The host saving the action: what the view serializes is kept with it.</summary>
+        public string SaveAction() => Serialize();
+
+        /// <summary>The host loading a saved action into the view.</summary>
+        public void LoadAction(string payload) => Deserialize(payload);
 
         protected abstract string Serialize();
 
