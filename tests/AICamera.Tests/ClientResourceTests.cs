@@ -25,7 +25,7 @@ namespace AICamera.Tests
                 .Distinct().ToList();
 
             Assert.True(ids.Count > 80);
-            Assert.Empty(ids.Where(id => Language.GetInstance().GetText(id) == "NO TEXT"));
+            Assert.DoesNotContain(ids, id => Language.GetInstance().GetText(id) == "NO TEXT");
             Assert.Equal("NO TEXT", Language.GetInstance().GetText("IDS_NOT_THERE"));
         }
 

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
+using System.Threading.Tasks;
 using AICameraClient.AICameraReport.Filter;
 using AICameraClient.ConfigPage;
 using AICameraClient.ContextualAction;
@@ -81,7 +82,7 @@ namespace AICamera.Tests
         }
 
         [Fact]
-        public void IpSpeakerAnswersMakeADeviceAndOneFailureMakesNone()
+        public async Task IpSpeakerAnswersMakeADeviceAndOneFailureMakesNone()
         {
             m_camera.SetContents("/stw-cgi/system.cgi?msubmenu=deviceinfo&action=view", "Model=Speaker" + Environment.NewLine + "ConnectedMACAddress=00:11:22:33:44:55");
             m_camera.SetContents("/stw-cgi/eventrules.cgi?msubmenu=audiooutfiles&action=view", "{\"AudioOutFiles\":{\"AudioClips\":[{\"Name\":\"chime\"}]}}");
@@ -89,7 +90,7 @@ namespace AICamera.Tests
             m_camera.SetContents("/stw-cgi/system.cgi?msubmenu=registeredsubdevices&action=view", "{\"Device\":[{\"Id\":1,\"Ip\":\"10.0.0.5\",\"Name\":\"Hall\"},{\"Id\":2,\"Ip\":\"10.0.0.6\",\"Name\":\"Door\"}]}");
             m_camera.SetContents("/stw-cgi/system.cgi?msubmenu=speakergroups&action=view", "{\"Group\":[{\"Id\":\"g1\",\"Name\":\"All\",\"DeviceIds\":\"1,2,\"}]}");
 
-            var device = GetIpSpeakerInfoHelper.GetInfo(m_camera.Address, "admin", "secret", new CancellationTokenSource(), new WhenViewingIpSpeakerBehavior()).Result;
+            var device = await GetIpSpeakerInfoHelper.GetInfo(m_camera.Address, "admin", "secret", new CancellationTokenSource(), new WhenViewingIpSpeakerBehavior());
 
             Assert.Equal("00:11:22:33:44:55", device.MACAddr);
             Assert.Equal("admin", StrongPW.DecryptPassword(device.UserId));
@@ -98,7 +99,7 @@ namespace AICamera.Tests
             Assert.Equal(new[] { SoundSourceKind.SoundSourceKindFile, SoundSourceKind.SoundSourceKindTTS }, device.Sounds.Select(s => s.SoundSourceKind).ToArray());
 
             m_camera.SetContents("/stw-cgi/system.cgi?msubmenu=speakergroups&action=view", "{}");
-            Assert.Null(GetIpSpeakerInfoHelper.GetInfo(m_camera.Address, "admin", "secret", new CancellationTokenSource(), new WhenViewingIpSpeakerBehavior()).Result);
+            Assert.Null(await GetIpSpeakerInfoHelper.GetInfo(m_camera.Address, "admin", "secret", new CancellationTokenSource(), new WhenViewingIpSpeakerBehavior()));
         }
 
         [Fact]
@@ -179,7 +180,7 @@ namespace AICamera.Tests
         }
 
         [Fact]
-        public void AddCameraTestGivesAnEncryptedAccountOnlyWhenTheCameraAcceptsIt()
+        public async Task AddCameraTestGivesAnEncryptedAccountOnlyWhenTheCameraAcceptsIt()
         {
             m_camera.SetContents("/stw-cgi/system.cgi?msubmenu=deviceinfo&action=view", "Model=AI");
             m_camera.SetContents("/stw-cgi/attributes.cgi/attributes",
@@ -192,13 +193,13 @@ namespace AICamera.Tests
             vm.InputUserName = "admin";
             vm.InputPassword = "wrong";
 
-            vm.TestConnectionAsync().Wait();
+            await vm.TestConnectionAsync();
             Assert.Empty(tested);
             Assert.Equal(CameraConnectionStatus.Failed, vm.Cameras.Single().ConnectionStatus);
 
             vm.InputPassword = "secret";
             vm.InputRtspPort = "8554";
-            vm.TestConnectionAsync().Wait();
+            await vm.TestConnectionAsync();
             var cameraInfo = tested.Single();
             Assert.Equal(m_cameraEntity.Guid, cameraInfo.Guid);
             Assert.Equal("admin", StrongPW.DecryptPasswordForClient(cameraInfo.UserId));
