@@ -58,19 +58,21 @@ namespace AICamera.Tests
                 BehaviorCategory = category
             };
 
-            AuxCommandExecuter.RequestPtzControlCgi(Request(new PTZSupportGroup { BehaviorKind = BehaviorKind.HeaterOn }));
-            AuxCommandExecuter.RequestImageCgi(Request(new ImageGroup { BehaviorKind = BehaviorKind.SimpleFocus }));
-            AuxCommandExecuter.RequestMediaCgi(Request(new MediaGroup { BehaviorKind = BehaviorKind.MetadataShareOn }));
-            AuxCommandExecuter.RequestMediaCgi(Request(new MediaGroup { BehaviorKind = BehaviorKind.MetadataShareOff }));
-
-            WaitFor(() => m_camera.Requests.Count == 4);
-            Assert.Equal(new[]
+            string Sent(Func<AuxRequestInfo, Task> request, IBehaviorCategory category)
             {
-                "/stw-cgi/image.cgi?msubmenu=focus&action=control&Channel=10&Mode=SimpleFocus",
-                "/stw-cgi/media.cgi?msubmenu=metadatashare&action=set&Mode=All",
-                "/stw-cgi/media.cgi?msubmenu=metadatashare&action=set&Mode=Off",
-                "/stw-cgi/ptzcontrol.cgi?msubmenu=aux&action=control&Channel=10&Command=HeaterOn"
-            }, m_camera.Requests.OrderBy(r => r));
+                var count = m_camera.Requests.Count;
+                request(Request(category));
+                return WaitFor(() => m_camera.Requests.Skip(count).FirstOrDefault());
+            }
+
+            Assert.Equal("/stw-cgi/ptzcontrol.cgi?msubmenu=aux&action=control&Channel=10&Command=HeaterOn",
+                Sent(AuxCommandExecuter.RequestPtzControlCgi, new PTZSupportGroup { BehaviorKind = BehaviorKind.HeaterOn }));
+            Assert.Equal("/stw-cgi/image.cgi?msubmenu=focus&action=control&Channel=10&Mode=SimpleFocus",
+                Sent(AuxCommandExecuter.RequestImageCgi, new ImageGroup { BehaviorKind = BehaviorKind.SimpleFocus }));
+            Assert.Equal("/stw-cgi/media.cgi?msubmenu=metadatashare&action=set&Mode=All",
+                Sent(AuxCommandExecuter.RequestMediaCgi, new MediaGroup { BehaviorKind = BehaviorKind.MetadataShareOn }));
+            Assert.Equal("/stw-cgi/media.cgi?msubmenu=metadatashare&action=set&Mode=Off",
+                Sent(AuxCommandExecuter.RequestMediaCgi, new MediaGroup { BehaviorKind = BehaviorKind.MetadataShareOff }));
         }
 
         [Fact]
