@@ -58,8 +58,6 @@ namespace Genetec.Sdk.Workspace
         {
             m_items.Remove(item);
         }
-
-        public TItem Get<TItem>() where TItem : T => m_items.OfType<TItem>().FirstOrDefault();
     }
 }
 
