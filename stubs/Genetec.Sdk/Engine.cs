@@ -1,5 +1,6 @@
 // Stand-in for the host's SDK engine (the host program itself is not rebuilt): one Engine holds
-// the system's entities in memory and raises the events the project's code subscribes to.
+// the system's entities in memory and raises the events the project's code subscribes to (log-off
+// and entity removal stay declared for its subscribers, but nothing here raises them).
 // Written from the project's calls; only the members it calls exist.
 using System;
 using System.Collections.Generic;
@@ -13,7 +14,6 @@ namespace Genetec.Sdk
 {
     public enum EntityType
     {
-        None,
         Camera,
         CameraGroup,
         CameraSequence,
@@ -26,13 +26,11 @@ namespace Genetec.Sdk
 
     public enum RoleType
     {
-        None,
         Plugin
     }
 
     public enum EventType
     {
-        None,
         CustomEvent
     }
 
@@ -100,31 +98,12 @@ namespace Genetec.Sdk
             return entity;
         }
 
-        public void RemoveEntity(Guid guid)
-        {
-            Entity entity;
-            lock (m_entities)
-            {
-                if (!m_entities.TryGetValue(guid, out entity)) return;
-                m_entities.Remove(guid);
-            }
-            EntitiesRemoved?.Invoke(this, new EntitiesRemovedEventArgs(new List<EntityUpdateInfo> { new EntityUpdateInfo(entity) }));
-        }
-
         public void LogOn(User user)
         {
             LoggedUser = AddEntity(user);
             var args = new LoggedOnEventArgs();
             LoggedOn?.Invoke(this, args);
             LoginManager.RaiseLoggedOn(this, args);
-        }
-
-        public void LogOff()
-        {
-            LoggedUser = null;
-            var args = new LoggedOffEventArgs();
-            LoggedOff?.Invoke(this, args);
-            LoginManager.RaiseLoggedOff(this, args);
         }
 
         /// <summary>The host starting a plugin for its role.</summary>
@@ -215,13 +194,11 @@ namespace Genetec.Sdk
         public event EventHandler<LoggedOffEventArgs> LoggedOff;
 
         internal void RaiseLoggedOn(object sender, LoggedOnEventArgs e) => LoggedOn?.Invoke(sender, e);
-
-        internal void RaiseLoggedOff(object sender, LoggedOffEventArgs e) => LoggedOff?.Invoke(sender, e);
     }
 
     /// <summary>
     /// Custom events raised here reach the engine's EventReceived when its filter takes custom
-    /// events; messages sent to users are kept in SentMessages.
+    /// events; messages sent to users go to the trace.
     /// </summary>
     public class ActionManager
     {
@@ -232,19 +209,15 @@ namespace Genetec.Sdk
             m_engine = engine;
         }
 
-        public List<Tuple<Guid, string>> SentMessages { get; } = new List<Tuple<Guid, string>>();
-
         public void RaiseCustomEvent(int customEventId, Guid sourceGuid, string message)
         {
-            m_engine.OnEvent(new CustomEventReceivedEventArgs(customEventId, sourceGuid, message), EventType.CustomEvent);
+            m_engine.OnEvent(new CustomEventReceivedEventArgs(customEventId, message), EventType.CustomEvent);
         }
 
+        /// <summary>The host shows the message to the recipient; the stand-in writes it to the trace.</summary>
         public void SendMessage(Guid recipient, string message, int durationInSeconds)
         {
-            lock (SentMessages)
-            {
-                SentMessages.Add(Tuple.Create(recipient, message));
-            }
+            System.Diagnostics.Trace.WriteLine($"message to {recipient} for {durationInSeconds} s: {message}");
         }
     }
 
@@ -295,25 +268,18 @@ namespace Genetec.Sdk
 
     public class EntitiesRemovedEventArgs : EventArgs
     {
-        internal EntitiesRemovedEventArgs(List<EntityUpdateInfo> entities)
-        {
-            Entities = entities;
-        }
-
         public List<EntityUpdateInfo> Entities { get; }
     }
 
     public class EventReceivedEventArgs : EventArgs
     {
-        public Guid SourceGuid { get; protected set; }
     }
 
     public class CustomEventReceivedEventArgs : EventReceivedEventArgs
     {
-        internal CustomEventReceivedEventArgs(int customEventId, Guid sourceGuid, string message)
+        internal CustomEventReceivedEventArgs(int customEventId, string message)
         {
             CustomEventId = customEventId;
-            SourceGuid = sourceGuid;
             Message = message;
         }
 

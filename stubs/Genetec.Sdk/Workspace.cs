@@ -5,13 +5,9 @@
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
-using System.Data;
-using System.Linq;
-using System.Reflection;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
-using Genetec.Sdk.Queries;
 using Genetec.Sdk.Workspace.Components;
 using Genetec.Sdk.Workspace.Pages;
 using Genetec.Sdk.Workspace.Pages.Contents;
@@ -45,8 +41,6 @@ namespace Genetec.Sdk.Workspace
         {
             m_initialize = initialize;
         }
-
-        public IReadOnlyList<T> Items => m_items;
 
         public void Register(T item)
         {
@@ -107,8 +101,8 @@ namespace Genetec.Sdk.Workspace.Components.CustomAction
     }
 
     /// <summary>
-    /// The view that edits one custom action: the host saves and loads the action through
-    /// SaveAction and LoadAction, and sends it to the Recipients.
+    /// The view that edits one custom action: the host keeps what it serializes with the action
+    /// and sends it to the Recipients.
     /// </summary>
     public abstract class CustomActionView : UserControl, IDisposable
     {
@@ -119,12 +113,6 @@ namespace Genetec.Sdk.Workspace.Components.CustomAction
         {
             Workspace = workspace;
         }
-
-        /// <summary>The host saving the action: what the view serializes is kept with it.</summary>
-        public string SaveAction() => Serialize();
-
-        /// <summary>The host loading a saved action into the view.</summary>
-        public void LoadAction(string payload) => Deserialize(payload);
 
         protected abstract string Serialize();
 
@@ -208,10 +196,7 @@ namespace Genetec.Sdk.Workspace.Pages
     {
         public PageAttribute(Type descriptorType)
         {
-            DescriptorType = descriptorType;
         }
-
-        public Type DescriptorType { get; }
     }
 
     public abstract class PageDescriptor
@@ -265,7 +250,6 @@ namespace Genetec.Sdk.Workspace.Pages
     public abstract class ReportFilter
     {
         public object Content { get; protected set; }
-        public bool IsModified { get; private set; }
         protected abstract string FilterName { get; }
         protected virtual bool IsMandatory => false;
         protected abstract string FilterData { get; set; }
@@ -274,20 +258,13 @@ namespace Genetec.Sdk.Workspace.Pages
         {
         }
 
+        /// <summary>Tells the host the filter changed; the stand-in host shows no report to refresh.</summary>
         protected void OnModified()
         {
-            IsModified = true;
         }
-
-        internal void InitializeFilter() => Initialize();
-
-        internal string Data => FilterData;
     }
 
-    /// <summary>
-    /// A report page. Run does the host's part: it sends the report's query, with the custom
-    /// filter's data and the time range, to the roles that answer it and returns their rows.
-    /// </summary>
+    /// <summary>A report page: the host shows its fields, filters and rows.</summary>
     public abstract class ReportPage : Page
     {
         protected virtual bool DisplayEntityFilter => true;
@@ -299,23 +276,6 @@ namespace Genetec.Sdk.Workspace.Pages
         protected abstract void Deserialize(byte[] data);
 
         protected abstract byte[] Serialize();
-
-        public override void Initialize(Workspace workspace)
-        {
-            base.Initialize(workspace);
-            CustomFilter?.InitializeFilter();
-        }
-
-        public DataTable Run(DateTime startTimeUtc, DateTime endTimeUtc)
-        {
-            var descriptor = (PageDescriptor)Activator.CreateInstance(GetType().GetCustomAttribute<PageAttribute>().DescriptorType);
-            var query = (CustomQuery)Workspace.Sdk.ReportManager.CreateReportQuery(ReportType.Custom);
-            query.CustomReportId = descriptor.Type;
-            query.FilterData = CustomFilter?.Data;
-            query.StartTimeUtc = startTimeUtc;
-            query.EndTimeUtc = endTimeUtc;
-            return query.Query().Data;
-        }
     }
 
     /// <summary>A page of a role's configuration in the config tool.</summary>
