@@ -84,7 +84,9 @@ namespace AICameraServer
                         && (IsEmpty(f.lstFFPlate) || f.lstFFPlate.Any(p => ff.plateNumber.IndexOf(p.Trim(), StringComparison.OrdinalIgnoreCase) >= 0))
                         && OneOf(f.lstFFCountry, ff.countryCode) && OneOf(f.lstFFState, ff.regionCode)
                         && OneOf(f.lstFFType, ff.type) && OneOf(f.lstFFColor, ff.color)
-                        && OneOf(f.lstFFManufacturer, ff.brand) && OneOf(f.lstFFModel, ff.model);
+                        // The picker lists a manufacturer only when it has no models; a checked
+                        // model stands for its own, so either list may match.
+                        && (IsEmpty(f.lstFFManufacturer) && IsEmpty(f.lstFFModel) || Has(f.lstFFManufacturer, ff.brand) || Has(f.lstFFModel, ff.model));
                 default:
                     return false;
             }
@@ -134,7 +136,12 @@ namespace AICameraServer
 
         private static bool OneOf(List<string> values, string field)
         {
-            return IsEmpty(values) || values.Any(v => string.Equals(v.Trim(), field, StringComparison.OrdinalIgnoreCase));
+            return IsEmpty(values) || Has(values, field);
+        }
+
+        private static bool Has(List<string> values, string field)
+        {
+            return values != null && values.Any(v => string.Equals(v.Trim(), field, StringComparison.OrdinalIgnoreCase));
         }
 
         private static bool IsEmpty(List<string> values) => values == null || values.Count == 0;

@@ -141,6 +141,8 @@ namespace AICamera.Tests
             vm.IsCheckedVehicleTruck = true;
             vm.IsCheckedVehicleColor = 1 << 2;
             vm.FFPlates = "12GA3456, 34NA ,";
+            vm.FFCountries = "KR";
+            vm.FFModelPicker.LstDisplayItem.Single(m => m.Name == "Kia").LstFFModel.Single(m => m.Name == "K5").IsChecked = true;
             vm.LstCameraGuid = new List<Guid> { m_cameraEntity.Guid };
             vm.SetHitmaps(new Dictionary<Guid, string> { [m_cameraEntity.Guid] = "AAAA" });
             Assert.Contains(nameof(vm.IsCheckedVehicleTruck), changed);
@@ -153,6 +155,10 @@ namespace AICamera.Tests
             Assert.True(restored.IsCheckedVehicle && restored.IsCheckedVehicleTruck && !restored.IsCheckedVehicleBus);
             Assert.Equal(4UL, restored.IsCheckedVehicleColor);
             Assert.Equal("12GA3456, 34NA", restored.FFPlates);
+            Assert.Equal("KR", restored.FFCountries);
+            restored.CheckFFModelPicker();
+            Assert.Equal(new[] { "K5" }, restored.FFModelPicker.LstCheckedFFModel.Select(m => m.Name));
+            Assert.Equal("K5", restored.FFManufacturerModels);
             Assert.Equal(new[] { m_cameraEntity.Guid }, restored.LstCameraGuid);
             Assert.Equal(new[] { m_cameraEntity.Guid.ToString() }, restored.AICameraReportFilter.lstCamGuidForHitmap);
             Assert.Equal(new[] { "AAAA" }, restored.AICameraReportFilter.lstHitmap);

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Data;
 using System.IO;
 using System.Linq;
+using AICameraClient.AICameraReport.Filter;
 using AICameraCommon;
 using AICameraCommon.Filters;
 using AICameraCommon.Models;
@@ -164,6 +165,27 @@ namespace AICamera.Tests
             Assert.Equal(new[] { "Person: Male, top Red" }, Report(new AICameraReportFilter { IsCheckedPerson = true, IsCheckedPersonUpperColor = 1 << 3 }));
             Assert.Single(Report(new AICameraReportFilter { IsCheckedFFGroup = true, lstFFPlate = new List<string> { "ga34" } }));
             Assert.Empty(Report(new AICameraReportFilter { IsCheckedFFGroup = true, lstFFPlate = new List<string> { "99" } }));
+        }
+
+        [Fact]
+        public void RoadAIPickerChoicesGoIntoTheFilterAndNarrowTheReport()
+        {
+            Configure();
+            m_engine.StartPlugin(m_plugin, m_role.Guid);
+            Seed("WisenetRoadAI Vehicle", "12GA3456;KR;Seoul;White;Sedan;Hyundai;Sonata;");
+            Seed("WisenetRoadAI Vehicle", "34NA5678;KR;Seoul;Black;SUV;BMW;X5;");
+            Seed("WisenetRoadAI Vehicle", "56DA7890;KR;Busan;Gray;Sedan;Kia;K5;");
+
+            var vm = new AICameraReportFilterViewModel { IsCheckedFFGroup = true };
+            vm.FFModelPicker.LstDisplayItem.Single(m => m.Name == "Hyundai").LstFFModel.Single(m => m.Name == "Sonata").IsChecked = true;
+            vm.FFModelPicker.LstDisplayItem.Single(m => m.Name == "BMW").IsChecked = true;
+
+            Assert.Equal(new[] { "BMW" }, vm.AICameraReportFilter.lstFFManufacturer);
+            Assert.Equal(new[] { "Sonata" }, vm.AICameraReportFilter.lstFFModel);
+            var rows = Report(vm.AICameraReportFilter);
+            Assert.Equal(2, rows.Count);
+            Assert.Contains(rows, r => r.EndsWith("Hyundai, Sonata"));
+            Assert.DoesNotContain(rows, r => r.Contains("Kia"));
         }
 
         [Fact]

@@ -14,6 +14,8 @@ namespace AICameraClient.Controls
     /// only entities of the types in EntityFilter are shown.
     /// </summary>
     [TemplatePart(Name = "PART_SearchTextBox", Type = typeof(TextBox))]
+    [TemplatePart(Name = "PART_SearchImage", Type = typeof(Image))]
+    [TemplatePart(Name = "PART_ClearImage", Type = typeof(Image))]
     [TemplatePart(Name = "PART_TreeView", Type = typeof(TreeView))]
     public class EntityTree : GenetecTree
     {
@@ -33,6 +35,18 @@ namespace AICameraClient.Controls
                     searchTextBox.KeyUp -= TextBox_KeyUp;
                     searchTextBox.TextChanged += TextBox_TextChanged;
                     searchTextBox.KeyUp += TextBox_KeyUp;
+                }
+
+                if (Template.FindName("PART_SearchImage", this) is Image searchImage)
+                {
+                    searchImage.MouseDown -= Image_MouseDownSearch;
+                    searchImage.MouseDown += Image_MouseDownSearch;
+                }
+
+                if (Template.FindName("PART_ClearImage", this) is Image clearImage)
+                {
+                    clearImage.MouseDown -= Image_MouseDownClear;
+                    clearImage.MouseDown += Image_MouseDownClear;
                 }
 
                 m_treeView = Template.FindName("PART_TreeView", this) as TreeView;

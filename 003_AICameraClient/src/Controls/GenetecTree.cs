@@ -965,7 +965,7 @@ namespace AICameraClient.Controls
 
             private static readonly DependencyPropertyKey DescriptionPropertyKey = DependencyProperty.RegisterReadOnly("Description",
                 typeof(string), typeof(GenetecTreeItem), new PropertyMetadata());
-            private static readonly DependencyPropertyKey FontColorPropertyKey = DependencyProperty.RegisterReadOnly("FontColor",
+            private static readonly DependencyPropertyKey FontColorPropertyKey = DependencyProperty.RegisterReadOnly("IsRedFontColor",
                 typeof(bool), typeof(GenetecTreeItem), new PropertyMetadata());
             private static readonly DependencyPropertyKey IconPropertyKey = DependencyProperty.RegisterReadOnly("Icon",
                 typeof(ImageSource), typeof(GenetecTreeItem), new PropertyMetadata(null));
@@ -973,7 +973,7 @@ namespace AICameraClient.Controls
                 typeof(string), typeof(GenetecTreeItem), new PropertyMetadata());
             private static readonly DependencyPropertyKey ConnectionStatusImagePropertyKey = DependencyProperty.RegisterReadOnly("ConnectionStatusImage",
                 typeof(ImageSource), typeof(GenetecTreeItem), new PropertyMetadata(null));
-            private static readonly DependencyPropertyKey ConnectionStatusTootipMessagePropertyKey = DependencyProperty.RegisterReadOnly("ConnectionStatusTootipMessage",
+            private static readonly DependencyPropertyKey ConnectionStatusTootipMessagePropertyKey = DependencyProperty.RegisterReadOnly("ConnectionStatusTooltipMessage",
                 typeof(string), typeof(GenetecTreeItem), new PropertyMetadata(null));
 
             protected readonly IEngine m_sdkEngine;

@@ -139,6 +139,16 @@ namespace AICameraClient.AICameraReport.Filter
             }
         }
 
+        /// <summary>
+        /// Opens the manufacturer and model picker with the filter's choices checked; its checks
+        /// go into the filter as they change.
+        /// </summary>
+        private void BtnFFManufacturer_Click(object sender, RoutedEventArgs e)
+        {
+            ViewModel.CheckFFModelPicker();
+            new FFModelListPopup { Owner = Window.GetWindow(this), DataContext = ViewModel.FFModelPicker }.ShowDialog();
+        }
+
         private void SubscribeSdk()
         {
             ((AICameraReportFilterViewModel)DataContext).SdkEngine.EntitiesInvalidated += SdkEngine_EntitiesInvalidated;
@@ -223,6 +233,7 @@ namespace AICameraClient.AICameraReport.Filter
             grpFFType.Header = LanguageInstance.GetText("IDS_CMS_TYPE2");
             grpFFColor.Header = LanguageInstance.GetText("IDS_CMS_COLOR_COLOR");
             grpFFManufacturer.Header = $@"{LanguageInstance.GetText("IDS_CMS_MANUFACTURER")} / {LanguageInstance.GetText("IDS_CMS_MODEL")}";
+            btnFFManufacturer.Content = LanguageInstance.GetText("IDS_CMS_EDIT");
             btnAreaSetting.Content = LanguageInstance.GetText("IDS_CMS_AREA_SETTING");
         }
 

@@ -1,11 +1,13 @@
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
+using System.IO;
 using System.Linq;
 using System.Runtime.CompilerServices;
 using AICameraClient.Properties;
 using AICameraCommon.Filters;
 using Genetec.Sdk;
+using Newtonsoft.Json;
 
 namespace AICameraClient.AICameraReport.Filter
 {
@@ -18,6 +20,32 @@ namespace AICameraClient.AICameraReport.Filter
         private AICameraReportFilter m_filter = new AICameraReportFilter();
 
         public event PropertyChangedEventHandler PropertyChanged;
+
+        /// <summary>
+        /// Gives the manufacturer and model picker the shipped list, each manufacturer with its
+        /// models, and keeps the filter's manufacturers and models in step with its checks.
+        /// </summary>
+        public AICameraReportFilterViewModel()
+        {
+            using (var stream = typeof(AICameraReportFilterViewModel).Assembly.GetManifestResourceStream("AICameraClient.AICameraReport.Filter.FFModelList.json"))
+            using (var reader = new StreamReader(stream))
+            {
+                var models = JsonConvert.DeserializeObject<Dictionary<string, List<string>>>(reader.ReadToEnd());
+                FFModelPicker.SetListItem(models.Select(m => new FFManufacturerItem
+                {
+                    Name = m.Key,
+                    LstFFModel = m.Value.Select(model => new FFModelItem { Name = model, Manufacturer = m.Key }).ToList()
+                }).ToList());
+            }
+            FFModelPicker.CheckedModelChanged += (s, e) =>
+            {
+                m_filter.lstFFManufacturer = FFModelPicker.LstCheckedManufacturer.Select(m => m.Name).ToList();
+                m_filter.lstFFModel = FFModelPicker.LstCheckedFFModel.Select(m => m.Name).ToList();
+                OnPropertyChanged(nameof(FFManufacturerModels));
+            };
+        }
+
+        public KeywordItemSelectionPopupViewModel FFModelPicker { get; } = new KeywordItemSelectionPopupViewModel();
 
         public IEngine SdkEngine { get; private set; }
 
@@ -66,11 +94,33 @@ namespace AICameraClient.AICameraReport.Filter
         public bool IsCheckedFFGroup { get => m_filter.IsCheckedFFGroup; set => Set(() => m_filter.IsCheckedFFGroup = value); }
 
         /// <summary>The plates of lstFFPlate as the text box shows them, separated by commas.</summary>
-        public string FFPlates
+        public string FFPlates { get => Join(m_filter.lstFFPlate); set => Set(() => m_filter.lstFFPlate = Split(value)); }
+        public string FFCountries { get => Join(m_filter.lstFFCountry); set => Set(() => m_filter.lstFFCountry = Split(value)); }
+        public string FFTypes { get => Join(m_filter.lstFFType); set => Set(() => m_filter.lstFFType = Split(value)); }
+        public string FFColors { get => Join(m_filter.lstFFColor); set => Set(() => m_filter.lstFFColor = Split(value)); }
+
+        /// <summary>The manufacturers and models chosen in the picker, as the filter view shows them.</summary>
+        public string FFManufacturerModels => Join((m_filter.lstFFManufacturer ?? new List<string>()).Concat(m_filter.lstFFModel ?? new List<string>()).ToList());
+
+        /// <summary>
+        /// Checks in the picker the manufacturers and models of the filter, as a restored one,
+        /// before the picker is shown.
+        /// </summary>
+        public void CheckFFModelPicker()
         {
-            get => string.Join(", ", m_filter.lstFFPlate ?? new List<string>());
-            set => Set(() => m_filter.lstFFPlate = value.Split(',').Select(p => p.Trim()).Where(p => p.Length > 0).ToList());
+            var manufacturers = m_filter.lstFFManufacturer ?? new List<string>();
+            var models = m_filter.lstFFModel ?? new List<string>();
+            FFModelPicker.ClearExecute();
+            foreach (var item in FFModelPicker.LstDisplayItem)
+            {
+                if (item.LstFFModel.Count == 0 && manufacturers.Contains(item.Name)) item.IsChecked = true;
+                item.LstFFModel.Where(m => models.Contains(m.Name)).ToList().ForEach(m => m.IsChecked = true);
+            }
         }
+
+        private static string Join(List<string> values) => string.Join(", ", values ?? new List<string>());
+
+        private static List<string> Split(string text) => text.Split(',').Select(p => p.Trim()).Where(p => p.Length > 0).ToList();
 
         public List<Guid> LstCameraGuid
         {

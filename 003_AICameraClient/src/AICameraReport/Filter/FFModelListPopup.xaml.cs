@@ -10,6 +10,16 @@ namespace AICameraClient.AICameraReport.Filter
     {
         public FFModelListPopup()
         {
+            InitializeComponent();
+            var language = Localization.Language.GetInstance();
+            Title = $"{language.GetText("IDS_CMS_MANUFACTURER")} / {language.GetText("IDS_CMS_MODEL")}";
+            btnClear.Content = language.GetText("IDS_CMS_DELETE_ALL");
+            btnClose.Content = language.GetText("IDS_CMS_CLOSE");
+        }
+
+        private void BtnClose_Click(object sender, RoutedEventArgs e)
+        {
+            Close();
         }
     }
 }
