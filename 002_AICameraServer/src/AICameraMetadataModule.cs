@@ -254,9 +254,9 @@ namespace AICameraServer
         /// </summary>
         public void ParseXmlObjForHitmap()
         {
-            // This starts as local time and is only replaced by a parsed UTC value once an object
-            // is read. If no object parses, expiry is measured from local now.
-            DateTime utcTime = DateTime.Now;
+            // This starts as UTC now and is only replaced by a parsed UTC value once an object
+            // is read. If no object parses, expiry is measured from UTC now.
+            DateTime utcTime = DateTime.UtcNow;
 
             if (_queueXmlForHitmap.TryDequeue(out var objNodeList))
             {
@@ -335,8 +335,8 @@ namespace AICameraServer
                     }
 
                     string strScaleX = "";
-                    double scaleX = 0.0;
-                    double scaleY = 0.0;
+                    double scaleX = 1.0;
+                    double scaleY = 1.0;
                     try
                     {
                         strScaleX = scaleNode.Attributes["x"].Value;
@@ -377,8 +377,8 @@ namespace AICameraServer
                     }
 
                     // The box is first moved into view space with the frame's Scale and then its
-                    // Translate. If either attribute failed to parse, that factor stays 0.0, so
-                    // every edge collapses onto the translate value.
+                    // Translate. A missing or unparsable Scale stays 1.0 and Translate 0.0, the
+                    // identity, so the box is taken as already in view space.
                     objBox.left *= scaleX;
                     objBox.top *= scaleY;
                     objBox.right *= scaleX;

@@ -129,8 +129,9 @@ namespace AICameraServer
                     return false;
                 }
 
-                // Each root attribute is registered as a prefix mapped to its value, so the "tt"
-                // prefix resolves only if the root declares it as xmlns:tt.
+                // Each root attribute but a default namespace declaration is registered as a prefix
+                // mapped to its value, so the "tt" prefix resolves only if the root declares it as
+                // xmlns:tt.
                 XmlNamespaceManager nsmgr = new XmlNamespaceManager(m_doc.NameTable);
 
                 XmlAttributeCollection attrCollection = root.Attributes;
@@ -145,7 +146,8 @@ namespace AICameraServer
                 {
                     foreach (XmlAttribute at in attrCollection)
                     {
-                        nsmgr.AddNamespace(at.LocalName, at.Value);
+                        if (at.Name != "xmlns")
+                            nsmgr.AddNamespace(at.LocalName, at.Value);
                     }
                 }
                 catch (Exception ex2)
@@ -621,11 +623,11 @@ namespace AICameraServer
         {
             try
             {
-                // The timer is disposed and recreated on each tick, so ticks never overlap even
-                // when deletion runs long.
+                // The timer is stopped on each tick and started again after it, so ticks never
+                // overlap even when deletion runs long.
                 lock (m_timerLock)
                 {
-                    ClearTimer();
+                    ((System.Timers.Timer)sender).Stop();
                 }
 
                 if (m_oldList == null)
@@ -654,8 +656,11 @@ namespace AICameraServer
             finally
             {
                 // Restarting in finally keeps expiry running after an exception; it runs even when
-                // m_oldList is null.
-                StartOldImageDeletionTimer();
+                // m_oldList is null, but not once Clear has released this timer.
+                lock (m_timerLock)
+                {
+                    if (m_timer == sender) m_timer.Start();
+                }
             }
         }
     }

@@ -130,8 +130,9 @@ namespace AICameraServer
         }
 
         /// <summary>
-        /// The timer is stopped and disposed first and restarted in finally, so passes never
-        /// overlap and the next one begins a second after this one ends, even after an exception.
+        /// The timer is stopped first and restarted in finally, so passes never overlap and the
+        /// next one begins a second after this one ends, even after an exception; once Clear has
+        /// released the timer, it is not restarted.
         /// </summary>
         private void DoOldMetaTask(object sender, System.Timers.ElapsedEventArgs e)
         {
@@ -139,7 +140,7 @@ namespace AICameraServer
             {
                 lock (m_timerLock)
                 {
-                    ClearTimer();
+                    ((System.Timers.Timer)sender).Stop();
                 }
                 List<XmlObjectEnv> notFoundList = null;
                 List<XmlObjectEnv> foundList = null;
@@ -215,7 +216,10 @@ namespace AICameraServer
             }
             finally
             {
-                StartOldMetaTaskTimer();
+                lock (m_timerLock)
+                {
+                    if (m_timer == sender) m_timer.Start();
+                }
             }
         }
 

@@ -61,6 +61,13 @@ namespace AICamera.Tests
             person.SetUInt64(Convert.ToUInt64(aiMeta.CustomTag, 16));
             Assert.Equal(new ulong[] { 1, 9, 2, 1, 4, 3, 8, 0 },
                 new[] { person.Version, person.Likelihood, person.Gender, person.Bag, person.UpColor1, person.UpColor2, person.LowColor1, person.LowColor2 });
+
+            // A root that also declares a default namespace is read the same way.
+            SsmSdkWrapper.SendMetaImage(m_url, 8, Jpeg(400, 200));
+            WaitFor(() => m_module.GetCountMetaImageRepo() > 0);
+            SsmSdkWrapper.SendMeta(m_url, Frame(DateTime.UtcNow, CameraData.Object(8, "Human", "", ImageTimeMs))
+                .Replace("<tt:MetadataStream ", "<tt:MetadataStream xmlns=\"http://www.onvif.org/ver10/schema\" "));
+            Assert.Equal("Person", NextEvent()?.EventType);
         }
 
         [Fact]
@@ -100,6 +107,22 @@ namespace AICamera.Tests
             WaitFor(() => { m_module.ParseXmlObjForHitmap(); return m_module._queueXmlForHitmap.IsEmpty && m_module.GetCountMetaRepo() == 0; });
             System.Threading.Thread.Sleep(200);
             m_module.ParseXmlObjForHitmap();
+
+            // An empty list (a frame whose objects all have snapshots) keeps the stored box, also
+            // in a time zone ahead of UTC.
+            var zone = Environment.GetEnvironmentVariable("TZ");
+            Environment.SetEnvironmentVariable("TZ", "Asia/Seoul");
+            TimeZoneInfo.ClearCachedData();
+            try
+            {
+                m_module._queueXmlForHitmap.Enqueue(new System.Collections.Generic.List<XmlObjectEnv>());
+                m_module.ParseXmlObjForHitmap();
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("TZ", zone);
+                TimeZoneInfo.ClearCachedData();
+            }
 
             SsmSdkWrapper.SendMetaImage(m_url, 9, Jpeg(100, 200));
             WaitFor(() => m_module.GetCountMetaImageRepo() > 0);
