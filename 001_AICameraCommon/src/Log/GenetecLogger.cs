@@ -52,8 +52,7 @@ namespace AICameraCommon.Log
                 // "cam_20240305.log"; true appends.
                 using (StreamWriter w = new StreamWriter(logPath + "\\" + filePrefix + DateTime.Now.ToString("yyyyMMdd") + ".log", true))
                 {
-                    // "hh" is a 12-hour clock without AM/PM, so 09:00 and 21:00 both print as 09.
-                    w.Write(DateTime.Now.ToString("yyyy-MM-dd hh:mm:ss") + " => " + logMsg + "\r\n");
+                    w.Write(DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss") + " => " + logMsg + "\r\n");
                     w.Flush();
                     w.Close();
                 }
