@@ -65,6 +65,8 @@ namespace RenlaRel
 
         private readonly IEnumerable<string> m_positions = new List<string> { "NW", "N", "NE", "W", "E", "SW", "S", "SE" };
 
+        private bool m_closed;
+
         #endregion Fields
 
         #region Constructors
@@ -283,15 +285,16 @@ namespace RenlaRel
             {
                 Unsubscribe();
 
-                // Calling Close on a window that is already closing, such as from OnClosed, is
-                // expected to return without closing it again.
-                Close();
+                // A window that has already closed, as when OnClosed disposes it, is not closed
+                // again: Close would throw while the window is closing.
+                if (!m_closed) Close();
             }
         }
 
         /// <summary>Raises the System.Windows.Window.Closed event.</summary>
         protected override void OnClosed(EventArgs e)
         {
+            m_closed = true;
             base.OnClosed(e);
 
             // Closing always disposes the window, which detaches the template part handlers.
