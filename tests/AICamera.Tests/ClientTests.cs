@@ -61,8 +61,8 @@ namespace AICamera.Tests
             string Sent(Func<AuxRequestInfo, Task> request, IBehaviorCategory category)
             {
                 var count = m_camera.Requests.Count;
-                request(Request(category));
-                return WaitFor(() => m_camera.Requests.Skip(count).FirstOrDefault());
+                Assert.True(request(Request(category)).Wait(10000));
+                return m_camera.Requests.Skip(count).FirstOrDefault();
             }
 
             Assert.Equal("/stw-cgi/ptzcontrol.cgi?msubmenu=aux&action=control&Channel=10&Command=HeaterOn",
@@ -110,8 +110,9 @@ namespace AICamera.Tests
             var hyundai = new FFManufacturerItem { Name = "Hyundai" };
             hyundai.LstFFModel.AddRange(new[] { new FFModelItem { Name = "Sonata", Manufacturer = "Hyundai" }, new FFModelItem { Name = "Avante", Manufacturer = "Hyundai" } });
             var kia = new FFManufacturerItem { Name = "Kia" };
-            var vm = new KeywordItemSelectionPopupViewModel();
+            var vm = new KeywordItemSelectionPopupViewModel { IsViewOnlyManufacturer = true };
             vm.SetListItem(new List<FFManufacturerItem> { hyundai, kia });
+            Assert.True(hyundai.IsViewOnlyManufacturer && kia.IsViewOnlyManufacturer);
 
             vm.Keyword = "SON";
             Assert.True(hyundai.IsVisible);

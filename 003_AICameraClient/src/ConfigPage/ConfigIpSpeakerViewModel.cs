@@ -579,7 +579,7 @@ namespace AICameraClient.ConfigPage
 
             // Cancels any refresh still running so two refreshes do not race to replace the list.
             m_refreshCancellationSource.Cancel();
-            m_refreshCancellationSource = new System.Threading.CancellationTokenSource();
+            var refreshCancellationSource = m_refreshCancellationSource = new System.Threading.CancellationTokenSource();
 
             // 원본 객체는 UI에 바인딩되어 있고, LoadSetting() 함수에서 새롭게 데이터를 받아오지 않았기에, 리스트 객체 원본이 아닌 새로운 객체를 이용해 CGI 응답을 처리한다.
             List<ExternalDeviceInfo> newLstExternalDevInfo = null;
@@ -592,8 +592,14 @@ namespace AICameraClient.ConfigPage
                 var nowViewing = await GetIpSpeakerInfoHelper.GetInfo(ipSpeaker.IpAddr,
                      StrongPW.DecryptPassword(ipSpeaker.UserId),
                      StrongPW.DecryptPassword(ipSpeaker.Password),
-                     m_refreshCancellationSource,
+                     refreshCancellationSource,
                      new WhenViewingIpSpeakerBehavior());
+
+                // A newer refresh cancelled this one, so its results are discarded.
+                if (refreshCancellationSource.IsCancellationRequested)
+                {
+                    return;
+                }
 
                 if (nowViewing != null)
                 {

@@ -334,7 +334,7 @@ namespace AICameraClient.ConfigPage
         }
 
         /// <summary>
-        /// Removes a deleted camera from the plugin configuration.
+        /// Removes deleted cameras from the plugin configuration.
         /// </summary>
         /// <param name="sender">The object that raised this event.</param>
         /// <param name="e"></param>
@@ -346,10 +346,9 @@ namespace AICameraClient.ConfigPage
                 // thread.
                 DispatcherService.Invoke(() =>
                 {
-                    int index = m_pluginConfig.lstActivateCamera.FindIndex(s => s.Guid == e.Entities[0].EntityGuid);
-                    if (index >= 0)
+                    int removed = m_pluginConfig.lstActivateCamera.RemoveAll(s => e.Entities.Any(entity => entity.EntityGuid == s.Guid));
+                    if (removed > 0)
                     {
-                        m_pluginConfig.lstActivateCamera.RemoveAt(index);
                         OnPropertyChanged("Sdk_EntitiesRemoved");
                         // Saved at once instead of marking the page dirty, so the role stops
                         // listing a camera that no longer exists.
@@ -523,10 +522,14 @@ namespace AICameraClient.ConfigPage
 
             var cgiRequestList = GetCgiRequestList(locActivateCameraList);
             // Cancelling the previous token makes late responses from the earlier batch return
-            // without touching the tree.
-            this.m_connectionTestCancellationSource.Cancel();
-            this.m_connectionTestCancellationSource = new CancellationTokenSource();
-            m_cameraCgiService.GetCgiStringBulk(cgiRequestList, OnConnectTestResponse, m_connectionTestCancellationSource.Token);
+            // without touching the tree. The swap is locked, so overlapping checks from the timer
+            // and from a refresh each cancel the batch before them.
+            lock (m_timerLock)
+            {
+                this.m_connectionTestCancellationSource.Cancel();
+                this.m_connectionTestCancellationSource = new CancellationTokenSource();
+                m_cameraCgiService.GetCgiStringBulk(cgiRequestList, OnConnectTestResponse, m_connectionTestCancellationSource.Token);
+            }
         }
 
         private List<CgiRequest> GetCgiRequestList(List<CameraInfo> connectionTestCameras)

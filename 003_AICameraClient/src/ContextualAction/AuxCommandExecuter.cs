@@ -62,7 +62,7 @@ namespace AICameraClient.ContextualAction
                     Url = $"http://{addr}/stw-cgi/image.cgi?msubmenu=focus&action=control&Channel={channel}&Mode={auxRequestInfo.BehaviorCategory.BehaviorKind.ToString()}",
                     AccountInfoList = new List<AccountInfo> { new AccountInfo { Id = userName, Password = password } }
                 };
-                m_cameraCgiService.GetCgiString(cgiRequest, new System.Threading.CancellationToken(), 2000);
+                return m_cameraCgiService.GetCgiString(cgiRequest, new System.Threading.CancellationToken(), 2000);
             });
         }
 
@@ -121,7 +121,7 @@ namespace AICameraClient.ContextualAction
                     Url = $"http://{addr}/stw-cgi/media.cgi?msubmenu=metadatashare&action=set&Mode={metadataShareEnable}",
                     AccountInfoList = new List<AccountInfo> { new AccountInfo { Id = userName, Password = password } }
                 };
-                m_cameraCgiService.GetCgiString(cgiRequest, new System.Threading.CancellationToken(), 2000);
+                return m_cameraCgiService.GetCgiString(cgiRequest, new System.Threading.CancellationToken(), 2000);
             });
         }
 
@@ -156,7 +156,7 @@ namespace AICameraClient.ContextualAction
                     Url = $"http://{addr}/stw-cgi/eventsources.cgi?msubmenu=autotracking&action=set&Channel={channel}&Enable={trackingEnable}",
                     AccountInfoList = new List<AccountInfo> { new AccountInfo { Id = userName, Password = password } }
                 };
-                m_cameraCgiService.GetCgiString(cgiRequest, new System.Threading.CancellationToken(), 2000);
+                return m_cameraCgiService.GetCgiString(cgiRequest, new System.Threading.CancellationToken(), 2000);
             });
         }
 
@@ -191,7 +191,7 @@ namespace AICameraClient.ContextualAction
                     Url = $"http://{addr}/stw-cgi/eventsources.cgi?msubmenu=bodytemperaturedetection&action=set&EnableOverlay={temperatureOverlayEnable}",
                     AccountInfoList = new List<AccountInfo> { new AccountInfo { Id = userName, Password = password } }
                 };
-                m_cameraCgiService.GetCgiString(cgiRequest, new System.Threading.CancellationToken(), 2000);
+                return m_cameraCgiService.GetCgiString(cgiRequest, new System.Threading.CancellationToken(), 2000);
             });
         }
 

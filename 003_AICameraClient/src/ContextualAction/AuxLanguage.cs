@@ -93,6 +93,11 @@ namespace AICameraClient.ContextualAction
             if (langSecond != string.Empty)
             {
                 var appendLang = Language.GetInstance().GetText(langSecond);
+                // A missing On/Off text also gives an empty label, which is not cached.
+                if (appendLang == null || !CheckFoundLang(appendLang))
+                {
+                    return string.Empty;
+                }
                 resultString = lang + " " + appendLang;
             }
             else

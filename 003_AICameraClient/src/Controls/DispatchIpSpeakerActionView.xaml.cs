@@ -194,13 +194,14 @@ namespace AICameraClient.Controls
         private Role m_pluginRole = null;
         public string Serialize()
         {
-            // Until the plugin role has been found, the action saves as an empty string.
+            // Until the plugin role has been found, the action saves as an empty string. A speaker,
+            // target or sound not chosen yet saves as null and is restored as not chosen.
             if (m_pluginRole == null) return string.Empty;
 
             return new AICameraCommon.Utils.DispatchIpSpeakerAction(
-                SelectedIpSpeaker.MACAddr,
-                AICameraClient.Helper.ExternalDeviceInfoHelper.CreateNew(SelectedTarget),
-                AICameraClient.Helper.ExternalDeviceInfoHelper.CreateNew(SelectedSound),
+                SelectedIpSpeaker?.MACAddr,
+                SelectedTarget == null ? null : AICameraClient.Helper.ExternalDeviceInfoHelper.CreateNew(SelectedTarget),
+                SelectedSound == null ? null : AICameraClient.Helper.ExternalDeviceInfoHelper.CreateNew(SelectedSound),
                 m_pluginRole.Guid
             ).Serialize();
         }

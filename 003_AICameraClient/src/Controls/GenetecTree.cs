@@ -714,25 +714,25 @@ namespace AICameraClient.Controls
         public abstract void LoadTree(AICameraCommon.PluginConfig pluginConfig);
         #endregion
         /// <summary>
-        /// Entity changes from the SDK arrive off the UI thread. Matching items are gathered here,
-        /// and Update runs later on the dispatcher, since the items are DependencyObjects bound to
-        /// the UI thread.
+        /// Entity changes from the SDK arrive off the UI thread. Matching items are gathered and
+        /// updated on the dispatcher, where the tree also changes its item map, since the items
+        /// are DependencyObjects bound to the UI thread.
         /// </summary>
         protected virtual void OnEngineEntitiesInvalidated(object sender, EntitiesInvalidatedEventArgs e)
         {
-            var items = new List<GenetecTreeItem>();
-            foreach (var item in e.Entities)
-            {
-                // One entity can appear in several places in the tree, so each Guid maps to a list
-                // of items.
-                if (m_items.TryGetValue(item.EntityGuid, out List<GenetecTreeItem> genetecItems))
-                {
-                    items.AddRange(genetecItems);
-                }
-            }
             Dispatcher?.BeginInvoke(
                 new Action(() =>
                 {
+                    var items = new List<GenetecTreeItem>();
+                    foreach (var item in e.Entities)
+                    {
+                        // One entity can appear in several places in the tree, so each Guid maps to a list
+                        // of items.
+                        if (m_items.TryGetValue(item.EntityGuid, out List<GenetecTreeItem> genetecItems))
+                        {
+                            items.AddRange(genetecItems);
+                        }
+                    }
                     foreach (var item in items)
                     {
                         item.Update();
@@ -1089,7 +1089,7 @@ namespace AICameraClient.Controls
             /// Used to build the pack URI for the shared warning image, so that image resolves
             /// against this assembly.
             /// </summary>
-            private static readonly string s_appName = Assembly.GetExecutingAssembly() != null ? Assembly.GetExecutingAssembly().FullName : "AICameraClient";
+            private static readonly string s_appName = Assembly.GetExecutingAssembly() != null ? Assembly.GetExecutingAssembly().GetName().Name : "AICameraClient";
             private static readonly ImageSource s_warning = new BitmapImage(new Uri("pack://application:,,,/" + s_appName + ";component/Image/HTWListWarning.png"));
             private static readonly string s_disconnectedTooltipMessage = AICameraClient.Localization.Language.GetInstance().GetText("IDS_CMS_DISCONNECTED");
             #endregion
@@ -1245,10 +1245,10 @@ namespace AICameraClient.Controls
 
                 // Walks segment pairs from Regex.Split on digit runs, comparing runs as integers
                 // and text ordinally. Example: "Cam10" vs "Cam9" splits to ["Cam","10",""] and
-                // ["Cam","9",""]; "Cam" ties, then 10 > 9 gives 1. The loop bound is the longer
-                // string length, but the segment-count check ends it once either split array runs
+                // ["Cam","9",""]; "Cam" ties, then 10 > 9 gives 1. The loop bound is the larger
+                // segment count, and the segment-count check ends it once either split array runs
                 // out.
-                for (int count = Math.Max(x.Length, y.Length), i = 0; i < count; i++)
+                for (int count = Math.Max(xArray.Length, yArray.Length), i = 0; i < count; i++)
                 {
                     if (xArray.Length < i + 1 || yArray.Length < i + 1)
                     {

@@ -283,6 +283,8 @@ namespace AICameraClient.Controls
                     if (nextTextBox == null) return;
 
                     nextTextBox.Focus();
+                    // Handled, so the period is not typed into the next box.
+                    e.Handled = true;
                     break;
 
                 case Key.Right:

@@ -404,14 +404,14 @@ namespace AICameraClient.Controls
                                     remove.Parent.m_children.Remove(remove);
                                 }
 
-                                // m_children is cleared before the loop that follows, so that loop
-                                // removes nothing. Only the item itself is removed here.
-                                remove.m_children.Clear();
+                                // The item and its children are removed from the tree before
+                                // m_children is cleared.
                                 this.Tree.RemoveItem(remove);
                                 foreach (var child in remove.m_children)
                                 {
                                     this.Tree.RemoveItem(child);
                                 }
+                                remove.m_children.Clear();
                             }
                         }
                         else

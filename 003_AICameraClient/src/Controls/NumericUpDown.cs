@@ -131,7 +131,7 @@ namespace AICameraClient.Controls
         {
             //
             // Try StepSize
-            if (this.Value + this.StepSize <= this.MaxValue)
+            if ((long)this.Value + this.StepSize <= this.MaxValue)
             {
                 // A full step fits. Otherwise the value snaps to MaxValue; for example, Value 95,
                 // step 10, max 100 gives 100.
@@ -163,7 +163,7 @@ namespace AICameraClient.Controls
         {
             //
             // Try StepSize
-            if (this.Value - this.StepSize > this.MinValue)
+            if ((long)this.Value - this.StepSize > this.MinValue)
             {
                 // Strictly greater, so a step landing exactly on MinValue goes through the snap
                 // below, with the same result. For example, Value 5, step 10, min 0 gives 0.

@@ -65,14 +65,14 @@ namespace AICameraClient.Dialogs
 
         /// <summary>
         /// s_appName must stay declared above s_resourceDict. Static fields initialize in text
-        /// order, so moving it below would build the URI from a null name. The full display name,
-        /// not the simple name, goes before ";component".
+        /// order, so moving it below would build the URI from a null name. The simple name, not
+        /// the full display name, goes before ";component".
         /// </summary>
-        private static readonly string s_appName = Assembly.GetExecutingAssembly() != null ? Assembly.GetExecutingAssembly().FullName : "AICameraClient";
+        private static readonly string s_appName = Assembly.GetExecutingAssembly() != null ? Assembly.GetExecutingAssembly().GetName().Name : "AICameraClient";
 
         private static readonly ResourceDictionary s_resourceDict = new ResourceDictionary
         {
-            Source = new Uri(s_appName + ";component/Resource/CustomMessageWindowStyle.xaml", UriKind.Relative)
+            Source = new Uri("/" + s_appName + ";component/Resource/CustomMessageWindowStyle.xaml", UriKind.Relative)
         };
 
         public Exception Exception

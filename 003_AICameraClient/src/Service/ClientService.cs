@@ -194,7 +194,8 @@ namespace AICameraClient.Service
             if (m_disposed)
                 return;
 
-            if (disposing)
+            // A service initialized without an engine has nothing to unsubscribe.
+            if (disposing && m_engine != null)
             {
                 m_engine.LoggedOn -= LoggedOn;
                 m_engine.LoggedOff -= LoggedOff;

@@ -4,6 +4,7 @@ using AICameraClient.Localization;
 using AICameraClient.Model;
 using AICameraClient.Properties;
 using AICameraCommon;
+using AICameraCommon.Log;
 using AICameraCommon.Models;
 using Genetec.Sdk;
 using Genetec.Sdk.Entities;
@@ -128,9 +129,10 @@ namespace AICameraClient.AICameraReport.Filter
                     else
                     {
                         // At most four cameras can hold areas. A fifth camera's drawing is dropped
-                        // with a message, and the selection still moves on.
+                        // with a message, it stays unmarked, and the selection still moves on.
                         if (dicHitmap.Count == 4)
                         {
+                            itemList[0].IsRedFontColor = false;
                             CustomMessageWindow.Show(LanguageInstance.GetText("IDS_CMS_AREA_SETTING_MAX"), string.Empty, EMessageType.Information);
                         }
                         else
@@ -171,7 +173,7 @@ namespace AICameraClient.AICameraReport.Filter
             canvas.Visibility = Visibility.Visible;
 
             // This call is not awaited. The stored mask is drawn right away, and the snapshot
-            // replaces the image whenever the query finishes.
+            // replaces the image when the query finishes, unless another camera was selected.
             SetSelectedCameraThumbnail();
             // A camera without an entry keeps the empty grid left by HiddenCanvasRect above.
             if (dicHitmap.ContainsKey(selectedCamGuid)) SetSearchMaskRect(dicHitmap[selectedCamGuid]);           
@@ -179,7 +181,17 @@ namespace AICameraClient.AICameraReport.Filter
 
         private async Task SetSelectedCameraThumbnail()
         {
-            var data = await GetThumbnailForSequence();
+            var camGuid = selectedCamGuid;
+            byte[] data = null;
+            try
+            {
+                data = await GetThumbnailForSequence();
+            }
+            catch (Exception ex)
+            {
+                GenetecLogger.WriteLine("AreaSettingPopup thumbnail query exception " + ex);
+            }
+            if (camGuid != selectedCamGuid) return;
             if (data == null || data.Length == 0) SetDefaultImage();
             else SetImage(data);
         }
@@ -418,6 +430,8 @@ namespace AICameraClient.AICameraReport.Filter
 
             _mouseIsDown = true;
             startPoint = e.GetPosition(canvas);
+            // A release without a move marks the cell under the press point.
+            Canvas_MouseMove(sender, e);
         }
 
         private void Canvas_MouseMove(object sender, MouseEventArgs e)

@@ -100,7 +100,8 @@ namespace AICameraClient.AICameraReport.Filter
             {
                 isViewOnlyManufacturer = value;
                 OnPropertyChanged();
-                // The flag is copied only to the items in the list at this moment.
+                // The flag is copied to the items in the list at this moment; SetListItem copies
+                // it to a later list.
                 LstDisplayItem.ToList().ForEach(item =>
                 {
                     item.IsViewOnlyManufacturer = value;
@@ -127,7 +128,7 @@ namespace AICameraClient.AICameraReport.Filter
                     lstDisplayitem.Add(item);
                 }
                 LstDisplayItem = lstDisplayitem;
-                OnPropertyChanged(nameof(IsViewOnlyManufacturer));
+                IsViewOnlyManufacturer = isViewOnlyManufacturer;
             }
         }
 
