@@ -726,8 +726,8 @@ namespace AICameraClient.Controls
                     var items = new List<GenetecTreeItem>();
                     foreach (var item in e.Entities)
                     {
-                        // One entity can appear in several places in the tree, so each Guid maps to a list
-                        // of items.
+                        // One entity can appear in several places in the tree, so each Guid maps
+                        // to a list of items.
                         if (m_items.TryGetValue(item.EntityGuid, out List<GenetecTreeItem> genetecItems))
                         {
                             items.AddRange(genetecItems);
