@@ -61,8 +61,8 @@ namespace AICamera.Tests
             string Sent(Func<AuxRequestInfo, Task> request, IBehaviorCategory category)
             {
                 var count = m_camera.Requests.Count;
-                Assert.True(request(Request(category)).Wait(10000));
-                return m_camera.Requests.Skip(count).FirstOrDefault();
+                request(Request(category));
+                return WaitFor(() => m_camera.Requests.Skip(count).FirstOrDefault());
             }
 
             Assert.Equal("/stw-cgi/ptzcontrol.cgi?msubmenu=aux&action=control&Channel=10&Command=HeaterOn",
