@@ -16,7 +16,7 @@ namespace AICameraClient.Builders
         {
             get
             {
-                return Globals.IpSpeakerCustomActionDescrioptorGuid;
+                return Globals.IpSpeakerCustomActionDescriptorGuid;
             }
         }
 
