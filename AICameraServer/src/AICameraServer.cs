@@ -117,11 +117,11 @@ namespace AICameraServer
 
             try
             {
-                XmlDocument m_doc = new XmlDocument();
+                XmlDocument doc = new XmlDocument();
 
-                m_doc.LoadXml(metaInfo.Meta);
+                doc.LoadXml(metaInfo.Meta);
 
-                XmlNode root = m_doc.DocumentElement;
+                XmlNode root = doc.DocumentElement;
 
                 if (root == null)
                 {
@@ -132,7 +132,7 @@ namespace AICameraServer
                 // Each root attribute but a default namespace declaration is registered as a prefix
                 // mapped to its value, so the "tt" prefix resolves only if the root declares it as
                 // xmlns:tt.
-                XmlNamespaceManager nsmgr = new XmlNamespaceManager(m_doc.NameTable);
+                XmlNamespaceManager nsmgr = new XmlNamespaceManager(doc.NameTable);
 
                 XmlAttributeCollection attrCollection = root.Attributes;
 
@@ -546,7 +546,7 @@ namespace AICameraServer
             }
         }
 
-        #region Set MeteImage
+        #region Set MetaImage
 
         public void Push(MetaImageInfo metaImageInfo)
         {
@@ -555,7 +555,7 @@ namespace AICameraServer
 
         #endregion
 
-        #region Get MeteImage
+        #region Get MetaImage
 
         /// <summary>
         /// A successful search also removes the entry, so each snapshot is handed out at most once.

@@ -15,7 +15,7 @@ namespace AICameraServer
         /// A detection is dropped on the pass that finds its count already at 30, which is its 31st
         /// report as not found.
         /// </summary>
-        private const int m_deleteThreshold = 30;
+        private const int DeleteThreshold = 30;
 
         private readonly string m_ipAddress = String.Empty;
 
@@ -35,7 +35,7 @@ namespace AICameraServer
         /// step, never for a whole pass.
         /// </summary>
         private readonly object m_notFoundDictLock = new object();
-        private readonly object m_notFoundListlock = new object();
+        private readonly object m_notFoundListLock = new object();
         private readonly object m_foundListLock = new object();
 
         private readonly object m_timerLock = new object();
@@ -70,7 +70,7 @@ namespace AICameraServer
                 m_notFoundDict?.Clear();
             }
 
-            lock (m_notFoundListlock)
+            lock (m_notFoundListLock)
             {
                 m_notFoundList?.Clear();
             }
@@ -83,7 +83,7 @@ namespace AICameraServer
 
         public void AddNotFoundMeta(XmlObjectEnv notFoundMeta)
         {
-            lock (m_notFoundListlock)
+            lock (m_notFoundListLock)
             {
                 m_notFoundList.Add(notFoundMeta);
             }
@@ -145,7 +145,7 @@ namespace AICameraServer
                 List<XmlObjectEnv> notFoundList = null;
                 List<XmlObjectEnv> foundList = null;
 
-                lock (m_notFoundListlock)
+                lock (m_notFoundListLock)
                 {
                     notFoundList = new List<XmlObjectEnv>(m_notFoundList); 
                     m_notFoundList.Clear();
@@ -167,7 +167,7 @@ namespace AICameraServer
                     {
                         if (m_notFoundDict.ContainsKey(keyNotFound))
                         {
-                            if(m_notFoundDict[keyNotFound] >= m_deleteThreshold)
+                            if(m_notFoundDict[keyNotFound] >= DeleteThreshold)
                             {
                                 
                                 m_notFoundDict.Remove(keyNotFound);
