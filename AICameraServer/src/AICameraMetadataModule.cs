@@ -71,8 +71,7 @@ namespace AICameraServer
         {
             // The SDK returns an unsigned session id. It is stored as int so -1 can mean "not
             // open".
-            m_rtspSessionId = (int
-                )OscarSdkService.OpenRtsp(new OscarCoreInitInfo
+            m_rtspSessionId = (int)OscarSdkService.OpenRtsp(new OscarCoreInitInfo
                 {
                     OnRawMeta = OnRawMeta,
                     OnRawMetaImage = OnRawMetaImage,
@@ -201,37 +200,37 @@ namespace AICameraServer
             const float resizedRatio = 1.0f;
             try
             {
-                const float MAX_MAIN_AXIS_SKIN = 180.0f;
-                float originRatio = (float)imageWidth / (float)imageHeight;
+                const float MAX_MAIN_AXIS_THUMBNAIL = 180.0f;
+                float originRatio = (float)imageWidth / imageHeight;
 
-                int skiniWidth = 0, skiniHeight = 0;
+                int thumbnailWidth = 0, thumbnailHeight = 0;
                 // The longer side is scaled to 180 px and the other keeps the aspect ratio; for
                 // example, 1920x1080 (ratio 1.78) becomes 180x101, and 1080x1920 becomes 101x180.
                 if (originRatio > resizedRatio)
                 {
-                    skiniWidth = 180;
-                    skiniHeight = (int)(MAX_MAIN_AXIS_SKIN / originRatio);
+                    thumbnailWidth = (int)MAX_MAIN_AXIS_THUMBNAIL;
+                    thumbnailHeight = (int)(MAX_MAIN_AXIS_THUMBNAIL / originRatio);
                 }
                 else if (originRatio < resizedRatio)
                 {
-                    skiniHeight = 180;
-                    skiniWidth = (int)(MAX_MAIN_AXIS_SKIN * originRatio);
+                    thumbnailHeight = (int)MAX_MAIN_AXIS_THUMBNAIL;
+                    thumbnailWidth = (int)(MAX_MAIN_AXIS_THUMBNAIL * originRatio);
                 }
                 else
                 {
-                    skiniWidth = 180;
-                    skiniHeight = 180;
+                    thumbnailWidth = (int)MAX_MAIN_AXIS_THUMBNAIL;
+                    thumbnailHeight = (int)MAX_MAIN_AXIS_THUMBNAIL;
                 }
 
                 using (var ms = new MemoryStream(imgArray))
                 {
                     using (var img = Image.FromStream(ms))
                     {
-                        using (var skinImg = img.GetThumbnailImage(skiniWidth, skiniHeight, null, IntPtr.Zero))
+                        using (var thumbnailImg = img.GetThumbnailImage(thumbnailWidth, thumbnailHeight, null, IntPtr.Zero))
                         {
                             using (var outMS = new MemoryStream())
                             {
-                                skinImg.Save(outMS, ImageFormat.Jpeg);
+                                thumbnailImg.Save(outMS, ImageFormat.Jpeg);
                                 return outMS.ToArray();
                             }
                         }
@@ -584,11 +583,9 @@ namespace AICameraServer
             // The resize uses the cropped size, not the size of the original image.
             byte[] resizedImg = ResizeBestshot(target.Width, target.Height, target.MetaImage);
 
-            string strBase64 = null;
             if (resizedImg != null)
             {
-                strBase64 = Convert.ToBase64String(resizedImg);
-                aiMeta.Snapshot = strBase64;
+                aiMeta.Snapshot = Convert.ToBase64String(resizedImg);
             }
 
             _queueEvent.Enqueue(aiMeta);
@@ -646,7 +643,7 @@ namespace AICameraServer
                     {
                         using (Graphics g = Graphics.FromImage(sourceBitmap))
                         {
-                            using (Stream s = new MemoryStream())
+                            using (MemoryStream s = new MemoryStream())
                             {
                                 g.DrawImage(image, new Rectangle(0, 0, sourceBitmap.Width, sourceBitmap.Height), rect,
                                     GraphicsUnit.Pixel);
@@ -654,10 +651,9 @@ namespace AICameraServer
                                 sourceBitmap.Save(s, ImageFormat.Jpeg);
 
                                 s.Position = 0;
-                                // The cast holds because s was created as a MemoryStream. ToArray
-                                // ignores Position, so resetting it does not affect the bytes
-                                // copied.
-                                imgArray = (s as MemoryStream).ToArray();
+                                // ToArray ignores Position, so resetting it does not affect the
+                                // bytes copied.
+                                imgArray = s.ToArray();
                             }
                         }
                     }
@@ -863,16 +859,16 @@ namespace AICameraServer
                         XmlNode colorString = node.SelectSingleNode("tt:ColorString", nsmgr);
                         if (colorString != null)
                         {
-                            string strLower = colorString.InnerText;
+                            string strColor = colorString.InnerText;
 
                             if (cnt == 0)
                             {
-                                vehicleInfo.Color1 = vehicleInfo.GetColorIdx(strLower);
+                                vehicleInfo.Color1 = vehicleInfo.GetColorIdx(strColor);
                                 cnt++;
                             }
                             else
                             {
-                                vehicleInfo.Color2 = vehicleInfo.GetColorIdx(strLower);
+                                vehicleInfo.Color2 = vehicleInfo.GetColorIdx(strColor);
                             }
                         }
                     }
@@ -902,8 +898,8 @@ namespace AICameraServer
 
             if (gender != null)
             {
-                string strType = gender.InnerText;
-                faceInfo.Gender = faceInfo.GetGenderIdx(strType);
+                string strGender = gender.InnerText;
+                faceInfo.Gender = faceInfo.GetGenderIdx(strGender);
             }
 
             XmlNode age = objNode.SelectSingleNode("fc:HumanFace/fc:AgeType", nsmgr);
@@ -991,8 +987,7 @@ namespace AICameraServer
                 
                 if (attributeNode != null)
                 {
-                    string attribNode = attributeNode.InnerText;
-                    builder.Append(attribNode);
+                    builder.Append(attributeNode.InnerText);
                 }
 
                 // A separator is appended even when a path is missing, so field positions stay
@@ -1016,12 +1011,9 @@ namespace AICameraServer
 
             if (jsonData.appName == "FF_RoadWatch")
             {
-                string path = "";
-
                 foreach (var item in jsonData.items)
                 {
-                    path = item.xPath;
-                    lstFFMetaPath.Add(path);
+                    lstFFMetaPath.Add(item.xPath);
                 }
             }
         }
@@ -1042,7 +1034,7 @@ namespace AICameraServer
             return m_metaImageRepo.GetCountSavedImage();
         }
 
-        public int GetCountImageNotFoundMeteRepo()
+        public int GetCountImageNotFoundMetaRepo()
         {
             if (m_imgNotFoundMetaRepo == null)
                 return 0;

@@ -20,21 +20,17 @@ namespace AICameraServer
 
         public ulong GetUInt64()
         {
-            long tagUint64 = 0;
-            ulong tmp = 0;
+            ulong tagUint64 = 0;
 
             // The encoder always writes version 1 and ignores the Version field, so a round trip
             // of any other version comes back as 1.
-            tmp = ((ulong)1) << Version_bitposition;
-            tagUint64 |= (long)tmp;
+            tagUint64 |= 1UL << Version_bitposition;
 
             // Likelihood is shifted unmasked, so a value above 0xFFF spills into the version bits;
             // for example 0x1000 sets bit 60 and reads back as version 1 with likelihood 0.
-            tmp = ((ulong)Likelihood) << Likelihood_bitposition;
+            tagUint64 |= Likelihood << Likelihood_bitposition;
 
-            tagUint64 |= (long)tmp;
-
-            return (ulong)tagUint64;
+            return tagUint64;
         }
 
         /// <summary>
@@ -42,13 +38,9 @@ namespace AICameraServer
         /// </summary>
         public void SetUInt64(ulong customTag)
         {
-            ulong tmp = 0;
+            Version = (customTag >> Version_bitposition) & Version_bitMask;
 
-            tmp = customTag >> Version_bitposition;
-            Version = tmp & Version_bitMask;
-
-            tmp = customTag >> Likelihood_bitposition;
-            Likelihood = tmp & Likelihood_bitMask;
+            Likelihood = (customTag >> Likelihood_bitposition) & Likelihood_bitMask;
         }
     }
 

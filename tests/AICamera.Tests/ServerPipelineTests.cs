@@ -90,7 +90,7 @@ namespace AICamera.Tests
             Open();
 
             SsmSdkWrapper.SendMeta(m_url, Frame(DateTime.UtcNow, CameraData.Object(5, "Vehicle", "", ImageTimeMs)));
-            WaitFor(() => m_module.GetCountImageNotFoundMeteRepo() > 0);
+            WaitFor(() => m_module.GetCountImageNotFoundMetaRepo() > 0);
             SsmSdkWrapper.SendMetaImage(m_url, 5, Jpeg(300, 300));
 
             Assert.Equal("Vehicle", NextEvent().EventType);
