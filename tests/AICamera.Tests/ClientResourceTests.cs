@@ -19,7 +19,7 @@ namespace AICamera.Tests
             {
                 folder = folder.Parent;
             }
-            var ids = Directory.GetFiles(Path.Combine(folder.FullName, "003_AICameraClient", "src"), "*.cs", SearchOption.AllDirectories)
+            var ids = Directory.GetFiles(Path.Combine(folder.FullName, "AICameraClient", "src"), "*.cs", SearchOption.AllDirectories)
                 .Where(f => !f.EndsWith("ConfigIpSpeakerViewModel.cs") && !f.EndsWith("NumericUpDown.cs"))
                 .SelectMany(f => Regex.Matches(File.ReadAllText(f), "\"(IDS_[A-Z0-9_]+)\"").Cast<Match>().Select(m => m.Groups[1].Value))
                 .Distinct().ToList();
