@@ -40,7 +40,7 @@ namespace AICameraClient.AICameraReport
         }
 
         /// <summary>
-        /// must have the priviledge to produce report
+        /// must have the privilege to produce report
         /// </summary>
         /// <returns></returns>
         public override bool HasPrivilege()

@@ -272,7 +272,7 @@ namespace AICameraClient.Controls
 
             // UI-bound collections and m_pluginRole are changed only on the dispatcher thread, so
             // Serialize and SetRecipient see the role together with the filled list.
-            void dlg()
+            void FillIpSpeakerSourceFromQuery()
             {
                 IpSpeakerSource.Clear();
                 if (pluginRole == null || pluginConfig == null || pluginConfig.lstExternalDevice == null) return;
@@ -287,7 +287,7 @@ namespace AICameraClient.Controls
                 }
                 SetPropertiesAfterQuery();
             };
-            m_dispatcher.BeginInvoke((Action)dlg, new object[0]);
+            m_dispatcher.BeginInvoke((Action)FillIpSpeakerSourceFromQuery, new object[0]);
         }
 
         /// <summary>

@@ -778,7 +778,7 @@ namespace AICameraClient.Controls
         }
         protected void Image_MouseDownSearch(object sender, MouseButtonEventArgs e)
         {
-            ShowSeachTree();
+            ShowSearchTree();
         }
         protected void Image_MouseDownClear(object sender, MouseButtonEventArgs e)
         {
@@ -796,7 +796,7 @@ namespace AICameraClient.Controls
                 {
                     return;
                 }
-                ShowSeachTree();
+                ShowSearchTree();
             }
             else if (e.Key == Key.Escape)
             {
@@ -834,7 +834,7 @@ namespace AICameraClient.Controls
         /// An empty keyword restores the full tree instead of running a search. The search button
         /// is hidden afterward in both cases.
         /// </summary>
-        private void ShowSeachTree()
+        private void ShowSearchTree()
         {
             if (String.IsNullOrEmpty(SearchKeyword) == true)
             {
@@ -973,7 +973,7 @@ namespace AICameraClient.Controls
                 typeof(string), typeof(GenetecTreeItem), new PropertyMetadata());
             private static readonly DependencyPropertyKey ConnectionStatusImagePropertyKey = DependencyProperty.RegisterReadOnly("ConnectionStatusImage",
                 typeof(ImageSource), typeof(GenetecTreeItem), new PropertyMetadata(null));
-            private static readonly DependencyPropertyKey ConnectionStatusTootipMessagePropertyKey = DependencyProperty.RegisterReadOnly("ConnectionStatusTooltipMessage",
+            private static readonly DependencyPropertyKey ConnectionStatusTooltipMessagePropertyKey = DependencyProperty.RegisterReadOnly("ConnectionStatusTooltipMessage",
                 typeof(string), typeof(GenetecTreeItem), new PropertyMetadata(null));
 
             protected readonly IEngine m_sdkEngine;
@@ -1063,8 +1063,8 @@ namespace AICameraClient.Controls
             }
             public string ConnectionStatusTooltipMessage
             {
-                get { return (string)GetValue(ConnectionStatusTootipMessagePropertyKey.DependencyProperty); }
-                private set { SetValue(ConnectionStatusTootipMessagePropertyKey, value); }
+                get { return (string)GetValue(ConnectionStatusTooltipMessagePropertyKey.DependencyProperty); }
+                private set { SetValue(ConnectionStatusTooltipMessagePropertyKey, value); }
             }
 
 

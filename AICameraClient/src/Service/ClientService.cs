@@ -135,13 +135,13 @@ namespace AICameraClient.Service
     
         private void StartService()
         {
-            m_engine.EventReceived += EventRecieved;
+            m_engine.EventReceived += EventReceived;
             m_engine.EntitiesInvalidated += EntitiesInvalidated;
         }
     
         private void LoggedOff(object sender, LoggedOffEventArgs e)
         {
-            m_engine.EventReceived -= EventRecieved;
+            m_engine.EventReceived -= EventReceived;
             m_engine.EntitiesInvalidated -= EntitiesInvalidated;
         }
     
@@ -160,7 +160,7 @@ namespace AICameraClient.Service
             });
         }
     
-        private void EventRecieved(object sender, EventReceivedEventArgs e)
+        private void EventReceived(object sender, EventReceivedEventArgs e)
         {
             if (IsPluginCustomEvent(e))
             {
@@ -199,7 +199,7 @@ namespace AICameraClient.Service
             {
                 m_engine.LoggedOn -= LoggedOn;
                 m_engine.LoggedOff -= LoggedOff;
-                m_engine.EventReceived -= EventRecieved;
+                m_engine.EventReceived -= EventReceived;
                 m_engine.EntitiesInvalidated -= EntitiesInvalidated;
             }
 

@@ -88,9 +88,9 @@ namespace AICameraClient.AICameraReport.Filter
 
             var nCheck = 0;
 
-            foreach (var i in lstBtn)
+            foreach (var btn in lstBtn)
             {
-                if (i.IsChecked == true)
+                if (btn.IsChecked == true)
                 {
                     nCheck++;
                 }

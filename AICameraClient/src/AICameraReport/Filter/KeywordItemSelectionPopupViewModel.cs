@@ -113,21 +113,21 @@ namespace AICameraClient.AICameraReport.Filter
         /// A null list is ignored and the current list stays. Handlers are attached to every
         /// manufacturer and model, so call ReleaseListItem on the old list before replacing it.
         /// </summary>
-        public void SetListItem(List<FFManufacturerItem> LstFFManufacturer)
+        public void SetListItem(List<FFManufacturerItem> lstFFManufacturer)
         {
-            if (LstFFManufacturer != null)
+            if (lstFFManufacturer != null)
             {
-                var lstDisplayitem = new ObservableCollection<FFManufacturerItem>();
-                foreach (var item in LstFFManufacturer)
+                var displayItems = new ObservableCollection<FFManufacturerItem>();
+                foreach (var item in lstFFManufacturer)
                 {
                     item.IsCheckedChanged += Manufacturer_IsCheckedChanged;
                     foreach (var modelItem in item.LstFFModel)
                     {
                         modelItem.IsCheckedChanged += Model_IsCheckedChanged;
                     }
-                    lstDisplayitem.Add(item);
+                    displayItems.Add(item);
                 }
-                LstDisplayItem = lstDisplayitem;
+                LstDisplayItem = displayItems;
                 IsViewOnlyManufacturer = isViewOnlyManufacturer;
             }
         }
@@ -184,14 +184,14 @@ namespace AICameraClient.AICameraReport.Filter
             }
         }
 
-        ObservableCollection<FFModelItem> lstFFCheckedModel
+        ObservableCollection<FFModelItem> lstCheckedFFModel
             = new ObservableCollection<FFModelItem>();
         public ObservableCollection<FFModelItem> LstCheckedFFModel
         {
-            get => lstFFCheckedModel;
+            get => lstCheckedFFModel;
             set
             {
-                lstFFCheckedModel = value;
+                lstCheckedFFModel = value;
                 OnPropertyChanged();
             }
         }

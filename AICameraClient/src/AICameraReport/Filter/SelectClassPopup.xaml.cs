@@ -17,12 +17,12 @@ namespace AICameraClient.AICameraReport.Filter
 
         public void SetLanguage()
         {
-            var Language = Localization.Language.GetInstance();
-            btnPerson.Content = Language.GetText("IDS_CMS_HUMAN");
-            btnFace.Content = Language.GetText("IDS_CMS_FACE");
-            btnVehicle.Content = Language.GetText("IDS_CMS_VEHICLE");
-            btnLicensePlate.Content = Language.GetText("IDS_CMS_LICENSE_PLATE");
-            btnFFGroup.Content = Language.GetText("IDS_CMS_ROAD_AI");
+            var language = Localization.Language.GetInstance();
+            btnPerson.Content = language.GetText("IDS_CMS_HUMAN");
+            btnFace.Content = language.GetText("IDS_CMS_FACE");
+            btnVehicle.Content = language.GetText("IDS_CMS_VEHICLE");
+            btnLicensePlate.Content = language.GetText("IDS_CMS_LICENSE_PLATE");
+            btnFFGroup.Content = language.GetText("IDS_CMS_ROAD_AI");
         }
 
         /// <summary>
