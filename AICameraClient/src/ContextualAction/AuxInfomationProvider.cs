@@ -282,8 +282,8 @@ namespace AICameraClient.ContextualAction
             }
 
             //Get pluginRole from role list
-            Role pluginRole = roles.FirstOrDefault(x => x is Role && ((Role)x).Type == Genetec.Sdk.RoleType.Plugin
-            && ((Role)x).SubType == Globals.AICameraPluginGuid) as Role;
+            Role pluginRole = roles.FirstOrDefault(x => x is Role role && role.Type == Genetec.Sdk.RoleType.Plugin
+            && role.SubType == Globals.AICameraPluginGuid) as Role;
 
             
             // With no matching role or no configuration, the previously loaded configuration stays

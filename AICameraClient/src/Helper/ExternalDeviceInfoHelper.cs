@@ -37,7 +37,7 @@ namespace AICameraClient.Helper
 
         {
 
-            var extDevInfo = new ExternalDeviceInfo
+            return new ExternalDeviceInfo
 
             {
 
@@ -58,8 +58,6 @@ namespace AICameraClient.Helper
                 Sounds = CreateSoundList(wholeIpSpeakerInfoList.AudioFiles, wholeIpSpeakerInfoList.TtsFiles)
 
             };
-
-            return extDevInfo;
 
         }
 

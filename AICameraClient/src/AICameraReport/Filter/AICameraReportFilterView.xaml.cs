@@ -54,7 +54,7 @@ namespace AICameraClient.AICameraReport.Filter
             m_tree.EntityFilter = new System.Collections.Generic.List<EntityType> { EntityType.Camera, EntityType.CameraGroup, EntityType.Area };
             // The tree needs the engine before LoadTree, and DataContext must already hold the
             // view model.
-            m_tree.Initialize(((AICameraReportFilterViewModel)DataContext).SdkEngine);
+            m_tree.Initialize(ViewModel.SdkEngine);
             m_tree.LoadTree(GetPluginConfig());
             ShowCheckedCameras();
 
@@ -74,7 +74,7 @@ namespace AICameraClient.AICameraReport.Filter
         /// </summary>
         private PluginConfig GetPluginConfig()
         {
-            var sdkEngine = ((AICameraReportFilterViewModel)DataContext).SdkEngine;
+            var sdkEngine = ViewModel.SdkEngine;
 
             var retVal = PluginConfig.GetDefaultConfig();
 
@@ -151,12 +151,12 @@ namespace AICameraClient.AICameraReport.Filter
 
         private void SubscribeSdk()
         {
-            ((AICameraReportFilterViewModel)DataContext).SdkEngine.EntitiesInvalidated += SdkEngine_EntitiesInvalidated;
+            ViewModel.SdkEngine.EntitiesInvalidated += SdkEngine_EntitiesInvalidated;
         }
 
         private void UnsubscribeSdk()
         {
-            ((AICameraReportFilterViewModel)DataContext).SdkEngine.EntitiesInvalidated -= SdkEngine_EntitiesInvalidated;
+            ViewModel.SdkEngine.EntitiesInvalidated -= SdkEngine_EntitiesInvalidated;
         }
 
         /// <summary>

@@ -30,7 +30,7 @@ namespace AICameraClient.AICameraReport.Filter
         private IEngine m_sdkEngine { get; set; }
         private readonly MediaPlayer m_mediaPlayer = new MediaPlayer();
 
-        private Rectangle[,] searchRect = new Rectangle[32, 16];
+        private Rectangle[,] searchRect = new Rectangle[GridWidthSize, GridHeightSize];
         private const int GridWidthSize = 32;
         private const int GridHeightSize = 16;
         private bool _mouseIsDown;
@@ -67,21 +67,21 @@ namespace AICameraClient.AICameraReport.Filter
 
         private PluginConfig GetPluginConfig()
         {
-            PluginConfig aICameraConfig = PluginConfig.GetDefaultConfig();
+            PluginConfig aiCameraConfig = PluginConfig.GetDefaultConfig();
 
             var roleList = m_sdkEngine.GetEntities(EntityType.Role);
-            if (roleList == null) return aICameraConfig;
+            if (roleList == null) return aiCameraConfig;
             foreach (Genetec.Sdk.Entities.Role role in roleList)
             {
                 if (role == null) continue;
                 // Only the general plugin role with this plugin's subtype counts. If several
                 // match, the last one wins. An empty configuration falls back to the defaults.
                 if (role.Type != RoleType.Plugin || role.SubType != Globals.AICameraPluginGuid) continue;
-                aICameraConfig = string.IsNullOrWhiteSpace(role.SpecificConfiguration) ? PluginConfig.GetDefaultConfig() :
+                aiCameraConfig = string.IsNullOrWhiteSpace(role.SpecificConfiguration) ? PluginConfig.GetDefaultConfig() :
                     SerializationHelper.DeserializeFromString<PluginConfig>(role.SpecificConfiguration);
             }
 
-            return aICameraConfig;
+            return aiCameraConfig;
         }
 
         /// <summary>
@@ -330,12 +330,12 @@ namespace AICameraClient.AICameraReport.Filter
             hitmap.SetBase64(strHitmap);
             // Each entry of lstHitmap is one grid row of 32 bits. Column 0 is the most significant
             // bit, so column x is tested with 0x80000000 >> x.
-            uint r8 = 0x80000000;
-            for (int s = 0; s < GridHeightSize; s++)
+            uint firstColumnBit = 0x80000000;
+            for (int y = 0; y < GridHeightSize; y++)
             {
                 for (int x = 0; x < GridWidthSize; x++)
                 {
-                    searchRect[x, s].Visibility = ((hitmap.lstHitmap[s] & (r8 >> x)) != 0) ? Visibility.Visible : Visibility.Hidden;
+                    searchRect[x, y].Visibility = ((hitmap.lstHitmap[y] & (firstColumnBit >> x)) != 0) ? Visibility.Visible : Visibility.Hidden;
                 }
             }
         }
@@ -356,15 +356,14 @@ namespace AICameraClient.AICameraReport.Filter
         /// </summary>
         private bool GetCanvasHasRect()
         {
-            bool result = false;
             for (int x = 0; x < GridWidthSize; x++)
             {
                 for (int y = 0; y < GridHeightSize; y++)
                 {
-                    if (searchRect[x, y].Visibility == Visibility.Visible) return true; ;
+                    if (searchRect[x, y].Visibility == Visibility.Visible) return true;
                 }
             }
-            return result;
+            return false;
         }
 
         private string GetCanvasStrHitmap()
@@ -514,7 +513,7 @@ namespace AICameraClient.AICameraReport.Filter
         /// </summary>
         private void Canvas_MouseEnter(object sender, MouseEventArgs e)
         {
-            if(e.LeftButton.ToString() == "Released")
+            if(e.LeftButton == MouseButtonState.Released)
             {
                 _mouseIsDown = false;
                 moveRectangle.Visibility = Visibility.Hidden;
